@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TargetUpdater : MonoBehaviour
+{
+    SpriteRenderer lastRend => Raycaster.getInstance.lastRend;
+    bool isMultiTarget => PipelineRequester.getInstance.GetIsMultiTarget;
+}

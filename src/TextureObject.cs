@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TextureObject
+{
+    public string spriteName;
+    public Texture2D texture;
+}
