@@ -22,7 +22,7 @@ public class PipelineInfoData : ScriptableObject
         return default;
     }
 
-    public (string[],string,float[],float[],string[]) getAllInputImages(string type){
+    public (string[] inputImages,string,float[] widths,float[] heights,string[] stringInputs) getAllInputImages(string type){
         for(int i =0;i < inputImages.Length;i++){
             if(inputImages[i].type == type){
                 return(

@@ -17,6 +17,9 @@ public class Player : NetworkBehaviour
     private string playfabId;
     [SyncVar] public string displayName;
     [SyncVar(hook = nameof(OnAvatarIdChanged))] public string avatarId;
+    // Mirror's weaver generates these for the SyncVars; the avatar id's setter calls its hook.
+    public string NetworkdisplayName { get => displayName; set => displayName = value; }
+    public string NetworkavatarId { get => avatarId; set { string old = avatarId; avatarId = value; if (old != value) OnAvatarIdChanged(old, value); } }
 
     private GameObject petObj;
     public bool isTalking = false;

@@ -3,11 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Mirror;
-using Mirror.Examples.Pong;
-using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using System;
-using PlayFab.MultiplayerModels;
 
 public class SyncEditing : NetworkBehaviour
 {
