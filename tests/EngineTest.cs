@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using WebStandIn;
+using Xunit;
+
+// The game keeps static singletons, so tests run one at a time, each on a fresh engine.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class EngineTest
+{
+    static WebServer web;
+
+    protected EngineTest()
+    {
+        EngineLoop.Reset();
+        EngineLoop.EchoLogs = false;
+        EngineLoop.NoGraphics = false;
+        UnityEngine.Random.InitState(1);
+    }
+
+    /// <summary>Points the game's web services at the replacement, started once for the run.</summary>
+    protected static string StartWebServices()
+    {
+        web ??= new WebServer().Start();
+        Environment.SetEnvironmentVariable("WEB_STANDIN_URL", web.Url);
+        return web.Url;
+    }
+
+    /// <summary>Loads a scene as the host builds it and runs its first frame.</summary>
+    protected static void Load(string scene)
+    {
+        SceneManager.sceneLoaded += (s, mode) => Scenes.Build(s.name);
+        SceneManager.LoadScene(scene);
+        EngineLoop.Frame();
+    }
+
+    /// <summary>Signs in to the sign-in stand-in, as the Login scene does before any other scene.</summary>
+    protected static void LogIn(string user, string password = "pw")
+    {
+        bool done = false;
+        PlayFab.PlayFabClientAPI.LoginWithPlayFab(new PlayFab.ClientModels.LoginWithPlayFabRequest { Username = user, Password = password }, r => done = true, e => done = true);
+        Until(() => done);
+    }
+
+    protected static void Until(Func<bool> condition, int frames = 600) => Assert.True(EngineLoop.RunUntil(condition, frames));
+
+    protected static T Find<T>(string name) where T : Component =>
+        EngineLoop.Objects.Where(g => g.name == name).Select(g => g.GetComponent<T>()).First(c => c);
+}
