@@ -30,7 +30,11 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, input and network state: a fresh engine.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToList()) go.destroyed = true;
+            foreach (GameObject go in objects.ToList())
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             pendingDestroy.Clear();
             exceptions.Clear();
@@ -54,12 +58,14 @@ namespace UnityEngine
             PlayFab.PlayFabClientAPI.Reset();
         }
 
-        /// <summary>Builds objects as a scene loader does: every Awake runs after the whole build.</summary>
+        /// <summary>Builds objects as a scene loader does: every Awake runs after the whole (outermost) build.</summary>
         public static void BuildScene(Action build)
         {
+            bool outer = !building;
             building = true;
             try { build(); }
-            finally { building = false; }
+            finally { building = !outer; }
+            if (!outer) return;
             var awake = deferred.ToList();
             deferred.Clear();
             Wake(awake);
