@@ -59,7 +59,8 @@ namespace PlayFab
             answers.Add(() =>
             {
                 if (current == null) { errorCallback?.Invoke(new PlayFabError { Error = PlayFabErrorCode.NotLoggedIn, ErrorMessage = "Must be logged in to call this method" }); return; }
-                resultCallback?.Invoke(work());
+                T result = work();
+                resultCallback?.Invoke(result);
             });
         }
 
