@@ -197,9 +197,11 @@ namespace Mirror
             OnStopClient();
         }
 
+        /// <summary>Stops the server; as in Mirror's host mode, this process's client is disconnected with it.</summary>
         public void StopServer()
         {
             if (!NetworkServer.active) return;
+            StopClient();
             foreach (NetworkConnectionToClient conn in NetworkServer.connections.ToList())
                 if (conn.identity) Destroy(conn.identity.gameObject);
             NetworkServer.connections.Clear();
