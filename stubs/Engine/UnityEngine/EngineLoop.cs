@@ -58,12 +58,14 @@ namespace UnityEngine
             PlayFab.PlayFabClientAPI.Reset();
         }
 
-        /// <summary>Builds objects as a scene loader does: every Awake runs after the whole build.</summary>
+        /// <summary>Builds objects as a scene loader does: every Awake runs after the whole (outermost) build.</summary>
         public static void BuildScene(Action build)
         {
+            bool outer = !building;
             building = true;
             try { build(); }
-            finally { building = false; }
+            finally { building = !outer; }
+            if (!outer) return;
             var awake = deferred.ToList();
             deferred.Clear();
             Wake(awake);
