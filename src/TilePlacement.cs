@@ -832,8 +832,8 @@ public class TilePlacement : IBiome
                 }
                 try
                 {
-                    grassGrid[_id][points[i].x + 1][points[i].y] = 1;
-                    grassGrid[_id][points[i].x - 1][points[i].y] = 0;
+                    grassGrid[_id][points[i].x + 1][points[i].y] = 0;
+                    dirtGrid[_id][points[i].x + 1][points[i].y] = 1;
                     baseGrid[_id][points[i].x + 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x + 1, startY + points[i].y, 0), top);
 
@@ -844,8 +844,8 @@ public class TilePlacement : IBiome
                 }
                 try
                 {
-                    grassGrid[_id][points[i].x][points[i].y + 1] = 1;
-                    grassGrid[_id][points[i].x][points[i].y - 1] = 0;
+                    grassGrid[_id][points[i].x - 1][points[i].y] = 0;
+                    dirtGrid[_id][points[i].x - 1][points[i].y] = 1;
                     baseGrid[_id][points[i].x - 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x - 1, startY + points[i].y, 0), top);
 
@@ -856,8 +856,8 @@ public class TilePlacement : IBiome
                 }
                 try
                 {
-                    grassGrid[_id][points[i].x + 1][points[i].y + 1] = 1;
-                    grassGrid[_id][points[i].x - 1][points[i].y - 1] = 0;
+                    grassGrid[_id][points[i].x][points[i].y + 1] = 0;
+                    dirtGrid[_id][points[i].x][points[i].y + 1] = 1;
                     baseGrid[_id][points[i].x, points[i].y + 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y + 1, 0), top);
 
@@ -868,8 +868,8 @@ public class TilePlacement : IBiome
                 }
                 try
                 {
-                    grassGrid[_id][points[i].x - 1][points[i].y + 1] = 1;
-                    grassGrid[_id][points[i].x + 1][points[i].y - 1] = 0;
+                    grassGrid[_id][points[i].x][points[i].y - 1] = 0;
+                    dirtGrid[_id][points[i].x][points[i].y - 1] = 1;
 
                     baseGrid[_id][points[i].x, points[i].y - 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y - 1, 0), top);
