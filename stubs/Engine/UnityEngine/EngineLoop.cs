@@ -30,7 +30,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, input and network state: a fresh engine.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToList()) go.destroyed = true;
+            foreach (GameObject go in objects.ToList()) { go.destroyed = true; go.components.ForEach(c => c.destroyed = true); }
             objects.Clear();
             pendingDestroy.Clear();
             exceptions.Clear();
