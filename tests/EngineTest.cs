@@ -20,10 +20,11 @@ public abstract class EngineTest
         UnityEngine.Random.InitState(1);
     }
 
-    /// <summary>Points the game's web services at the replacement, started once for the run.</summary>
+    /// <summary>Points the game's web services at a fresh, empty replacement.</summary>
     protected static string StartWebServices()
     {
-        web ??= new WebServer().Start();
+        web?.Stop();
+        web = new WebServer().Start();
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", web.Url);
         return web.Url;
     }
