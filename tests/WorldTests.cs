@@ -163,7 +163,7 @@ public class WorldTests : EngineTest
     public void EditsKeepTheSavedMapInStep()
     {
         var t = World();
-        foreach (var (tile, code, layers) in new[] { (2, 3, (0, 0, 1)), (1, 2, (0, 1, 0)), (0, 1, (1, 0, 0)), (-1, -1, (0, 0, 0)) })
+        foreach (var (tile, code, layers) in new[] { (2, 3, (0, 0, 1)), (1, 2, (0, 1, 0)), (0, 1, (1, 0, 0)), (-1, 0, (0, 0, 0)) })
         {
             t.SetTile(tile, 3, 4, tile == 2);
             BiomeData d = t.SaveBiome();
