@@ -55,7 +55,6 @@ namespace Mirror
         public bool isServer { get; internal set; }
         public bool isClient { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
-        public NetworkConnectionToClient connectionToClient { get; internal set; }
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -104,7 +103,6 @@ namespace Mirror
             NetworkIdentity identity = player.GetComponent<NetworkIdentity>();
             if (!identity) return false;
             conn.identity = identity;
-            identity.connectionToClient = conn;
             identity.isServer = true;
             identity.isClient = NetworkClient.connection == conn;
             identity.isLocalPlayer = identity.isClient;

@@ -69,15 +69,14 @@ namespace PlayFab
             answers.Add(() =>
             {
                 Account account = accounts.FirstOrDefault(a => a.username == username);
-                bool created = account == null;
-                if (created) accounts.Add(account = new Account { id = (accounts.Count + 1).ToString("X16"), username = username, password = password });
+                if (account == null) accounts.Add(account = new Account { id = (accounts.Count + 1).ToString("X16"), username = username, password = password });
                 if (account.password != password)
                 {
                     errorCallback?.Invoke(new PlayFabError { Error = PlayFabErrorCode.InvalidUsernameOrPassword, ErrorMessage = "Invalid username or password" });
                     return;
                 }
                 current = account;
-                resultCallback?.Invoke(new LoginResult { PlayFabId = account.id, NewlyCreated = created });
+                resultCallback?.Invoke(new LoginResult { PlayFabId = account.id });
             });
         }
 
@@ -122,7 +121,7 @@ namespace PlayFab.ClientModels
 
     public class LoginWithPlayFabRequest : PlayFabRequestCommon
     {
-        public string Username, Password, TitleId;
+        public string Username, Password;
     }
 
     public class LoginWithGoogleAccountRequest : PlayFabRequestCommon
@@ -134,7 +133,6 @@ namespace PlayFab.ClientModels
     public class LoginResult
     {
         public string PlayFabId;
-        public bool NewlyCreated;
     }
 
     public class GetUserDataRequest : PlayFabRequestCommon { }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         public int sortingOrder;
     }
 
@@ -53,11 +52,7 @@ namespace UnityEngine
     }
 
     [System.Serializable]
-    public struct ContactFilter2D
-    {
-        public bool useTriggers;
-        public LayerMask layerMask;
-    }
+    public struct ContactFilter2D { }
 
     public static class Physics2D
     {
@@ -95,8 +90,7 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
         public static GUISkin skin = new GUISkin();
-        /// <summary>The labels drawn this frame, text by position.</summary>
-        public static readonly Dictionary<Rect, string> labels = new Dictionary<Rect, string>();
-        public static void Label(Rect position, string text) => labels[position] = text;
+        /// <summary>Nothing is drawn here.</summary>
+        public static void Label(Rect position, string text) { }
     }
 }

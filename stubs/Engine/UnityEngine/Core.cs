@@ -108,7 +108,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.Where(c => c).OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -127,7 +126,6 @@ namespace UnityEngine
         }
 
         public bool CompareTag(string value) => tag == value;
-        public SceneManagement.Scene scene => new SceneManagement.Scene { name = keep ? "DontDestroyOnLoad" : EngineLoop.activeScene };
     }
 
     public class Component : Object
@@ -175,14 +173,10 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopAllCoroutines() => coroutines.Clear();
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
         internal ScriptableObject Clone() => (ScriptableObject)MemberwiseClone();
     }
 
@@ -191,15 +185,11 @@ namespace UnityEngine
         private Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
-        public Quaternion rotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
         public float angle;
 
         internal void CopyFrom(Transform t)
         {
             localPosition = t.localPosition;
-            rotation = t.rotation;
-            localScale = t.localScale;
             if (t._parent != null) { SetParent(t._parent, false); t._parent.children.Remove(t); }
             foreach (Transform child in t.children.ToList()) child.SetParent(this, true);
         }
@@ -212,8 +202,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -240,13 +228,6 @@ namespace UnityEngine
     {
         public virtual bool isDone => true;
         internal override bool ready => isDone;
-    }
-
-    public class WaitForSeconds : YieldInstruction
-    {
-        readonly float until;
-        public WaitForSeconds(float seconds) { until = Time.time + seconds; }
-        internal override bool ready => Time.time >= until;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -306,7 +287,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => EngineLoop.Write("" + message);
-        public static void LogWarning(object message) => EngineLoop.Write("Warning: " + message);
         public static void LogError(object message) => EngineLoop.Write("Error: " + message);
         public static void LogException(Exception e)
         {
@@ -348,8 +328,6 @@ namespace UnityEngine
             Transform t = go.transform;
             if (source.transform is RectTransform) t = go.AddComponent<RectTransform>();
             t.localPosition = source.transform.localPosition;
-            t.rotation = source.transform.rotation;
-            t.localScale = source.transform.localScale;
             map[source.transform] = t;
             foreach (Component c in source.components.Where(c => !(c is Transform)))
             {

@@ -29,7 +29,7 @@ namespace UnityEngine.Networking
         public override bool isDone => task.IsCompleted;
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -40,7 +40,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         UnityWebRequest(string url, HttpMethod method) { this.url = url; this.method = method; }
@@ -66,10 +65,9 @@ namespace UnityEngine.Networking
                     target = new Uri(standIn.TrimEnd('/') + "/" + target.Host + target.PathAndQuery);
                 }
                 using var response = await client.SendAsync(new HttpRequestMessage(method, target) { Content = content });
-                responseCode = (long)response.StatusCode;
                 downloadHandler.text = await response.Content.ReadAsStringAsync();
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (result != Result.Success) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                if (result != Result.Success) error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)
             {
@@ -77,7 +75,5 @@ namespace UnityEngine.Networking
                 error = e.Message;
             }
         }
-
-        public void Dispose() { }
     }
 }

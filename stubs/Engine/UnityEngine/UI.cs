@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T>> listeners = new List<UnityAction<T>>();
         public void AddListener(UnityAction<T> call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T arg) { foreach (UnityAction<T> a in listeners.ToArray()) a(arg); }
     }
 }
@@ -63,7 +61,6 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        public bool interactable = true;
         public Image image;
     }
 
@@ -103,8 +100,6 @@ namespace TMPro
     {
         public string text = "";
     }
-
-    public class TextMeshProUGUI : TMP_Text { }
 
     public class TMP_InputField : Selectable
     {
@@ -154,10 +149,7 @@ namespace UnityEngine.Tilemaps
 {
     public abstract class TileBase : ScriptableObject { }
 
-    public class Tile : TileBase
-    {
-        public Sprite sprite;
-    }
+    public class Tile : TileBase { }
 
     public class Tilemap : Behaviour
     {
