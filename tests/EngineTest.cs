@@ -11,6 +11,7 @@ using Xunit;
 public abstract class EngineTest
 {
     static WebServer web;
+    static bool scenesHooked;
 
     protected EngineTest()
     {
@@ -18,6 +19,7 @@ public abstract class EngineTest
         EngineLoop.EchoLogs = false;
         EngineLoop.NoGraphics = false;
         UnityEngine.Random.InitState(1);
+        scenesHooked = false;
     }
 
     /// <summary>Points the game's web services at a fresh, empty replacement.</summary>
@@ -29,10 +31,11 @@ public abstract class EngineTest
         return web.Url;
     }
 
-    /// <summary>Loads a scene as the host builds it and runs its first frame.</summary>
+    /// <summary>Loads a scene as the host builds it (one handler a test, as the host has) and runs its first frame.</summary>
     protected static void Load(string scene)
     {
-        SceneManager.sceneLoaded += (s, mode) => Scenes.Build(s.name);
+        if (!scenesHooked) SceneManager.sceneLoaded += (s, mode) => Scenes.Build(s.name);
+        scenesHooked = true;
         SceneManager.LoadScene(scene);
         EngineLoop.Frame();
     }

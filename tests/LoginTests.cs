@@ -38,18 +38,28 @@ public class LoginTests : EngineTest
         return value;
     }
 
+    static string AccountId()
+    {
+        string id = null;
+        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => id = r.AccountInfo.PlayFabId, null);
+        Until(() => id != null);
+        return id;
+    }
+
     [Fact]
     public void FirstLoginOnboardsThenLaterGoesStraightToCreator()
     {
+        LoginManager.userId = null;
         LogInAs("ann");
         Assert.Equal("", Find<InputField>("Username").text);
         Until(() => Scene == "Creator");
         Assert.Contains("Player data updated", EngineLoop.Logs);
         Assert.Equal("true", UserData("onboarded"));
-        string id = LoginManager.userId;
-        Assert.False(string.IsNullOrEmpty(id));
+        string id = AccountId();
+        Assert.Equal(id, LoginManager.userId);
 
         EngineLoop.Logs.Clear();
+        LoginManager.userId = null;
         LogInAs("ann");
         Until(() => Scene == "Creator");
         Assert.DoesNotContain("Player data updated", EngineLoop.Logs);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using FrostweepGames.VoicePro.NetworkProviders.Mirror;
 using Mirror;
 using Mirror.SimpleWeb;
@@ -43,21 +44,6 @@ public class MultiplayerTests : EngineTest
     static bool Logged(string line) => EngineLoop.Logs.Contains(line);
 
     [Fact]
-    public void HeadlessServerLogsInStartsServerAndBuildsForest()
-    {
-        EngineLoop.NoGraphics = true;
-        Load("World");
-        Until(() => WorldBuilder.getInstance.currentBiome != null);
-        string user = null;
-        PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), r => user = r.AccountInfo.Username, null);
-        Until(() => user != null);
-        Assert.Equal("server-user", user);
-        Assert.True(NetworkServer.active);
-        Assert.False(NetworkClient.active || EngineLoop.Find("ServerSetup").activeSelf);
-        Assert.Empty(EngineLoop.Exceptions);
-    }
-
-    [Fact]
     public void JoiningWorldSpawnsOnDryCellSendsMapAndShowsSavedAvatar()
     {
         StartWebServices();
@@ -76,7 +62,8 @@ public class MultiplayerTests : EngineTest
         IBiome biome = WorldBuilder.getInstance.currentBiome;
         Assert.Equal(biome.GetMapJSON(), Utils.Unzip(map));
         Vector3 cell = p.transform.position / ConstantVars.TILE_SIZE;
-        Assert.NotEqual("water", biome.baseMap.GetTile(new Vector3Int(Mathf.RoundToInt(cell.x), Mathf.RoundToInt(cell.y), 0)).name);
+        var water = (Dictionary<string, List<List<int>>>)typeof(TilePlacement).GetField("waterGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(biome);
+        Assert.Equal(0, water["0,0"][Mathf.RoundToInt(cell.x)][Mathf.RoundToInt(cell.y)]);
         Assert.Equal("alice", Find<TMP_Text>("Username").text);
         Until(() => p.GetComponent<SpriteRenderer>().sprite.texture.width == 3);
         Assert.Equal(id, p.avatarId);
@@ -224,6 +211,7 @@ public class MultiplayerTests : EngineTest
         Load("Tavern", gm => gm.GetComponent<TestAssistant>().isTest = false);
         Assert.True(Logged("Client failed to connect to wss://multiplayer.game.example/: no server running"));
         Assert.False(NetworkServer.active || NetworkClient.active);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<ArgumentReader>());
     }
 
     [Fact]

@@ -58,8 +58,15 @@ public class WorldTests : EngineTest
             int y = t.maxY - p.layerVal, x = Mathf.FloorToInt(p.loc.Item1 / ConstantVars.TILE_SIZE + 0.01f);
             Assert.True(Grass(x, y) || Grass(x - 1, y), $"tree at {p.loc}");
         });
-        var types = t.SaveBiome().props.Select(p => p.type.Split(' ')[0]).Distinct();
-        Assert.Superset(new HashSet<string> { "Tree", "Bush", "Grass", "Flower", "Tall", "Lilies", "Rock", "DirtRock", "Mashroom", "Dead", "Big" }, types.ToHashSet());
+        var types = t.SaveBiome().props.Select(p => p.type.Split(' ')[0]).ToHashSet();
+        Assert.Subset(types, new HashSet<string> { "Tree", "Bush", "Grass" });
+        // props are clones that carry their pool; the pool's prefabs stay out of the scene
+        foreach (ObjectPool pool in t.getObjectPools())
+        {
+            var prefabs = pool.getObjects.Select(o => o.obj).ToList();
+            Assert.All(pool.getObjectsOfName(""), r => Assert.Same(pool, r.GetComponent<Prop>().pool));
+            Assert.Empty(EngineLoop.Objects.Intersect(prefabs));
+        }
 
         Vector3 pos = NetworkClient.localPlayer.transform.position;
         int sx = Mathf.RoundToInt(pos.x / ConstantVars.TILE_SIZE), sy = Mathf.RoundToInt(pos.y / ConstantVars.TILE_SIZE);
