@@ -550,8 +550,8 @@ public class TilePlacement : IBiome
     {
         string _key = "0,0";
         // The grid code is the tile id plus one: 0 is stored as 1 (grass), 1 as 2 (dirt), and 2 or
-        // more as 3 (water), matching the codes LoadBiome reads back.
-        baseGrid[_key][x, y] = tileId + 1;
+        // more as 3 (water), and an emptied cell (-1) as -1, matching the codes LoadBiome reads back.
+        baseGrid[_key][x, y] = tileId == -1 ? -1 : tileId + 1;
         colliderGrid[_key][x, y] = isCollider;
 
         // Exactly one of the three layer grids is set to 1 per cell, except for an empty tile

@@ -73,7 +73,7 @@ public class EditingTests : EngineTest
         Mouse(0.5f, 0.5f, true);
         Mouse(0.5f, 0.5f);
         Assert.Null(map.GetTile(Cell(3, 3)));
-        Assert.Equal(0, Biome.SaveBiome().tileGrid[3, 3]);
+        Assert.Equal(-1, Biome.SaveBiome().tileGrid[3, 3]);
 
         EditMode(false);
         Assert.True(player.GetComponent<PlayerController>().isEnabled);

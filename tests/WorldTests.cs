@@ -170,13 +170,17 @@ public class WorldTests : EngineTest
     public void EditsKeepTheSavedMapInStep()
     {
         var t = World();
-        foreach (var (tile, code, layers) in new[] { (2, 3, (0, 0, 1)), (1, 2, (0, 1, 0)), (0, 1, (1, 0, 0)), (-1, 0, (0, 0, 0)) })
+        foreach (var (tile, code, layers) in new[] { (2, 3, (0, 0, 1)), (1, 2, (0, 1, 0)), (0, 1, (1, 0, 0)), (-1, -1, (0, 0, 0)) })
         {
             t.SetTile(tile, 3, 4, tile == 2);
             BiomeData d = t.SaveBiome();
             Assert.Equal((code, tile == 2), (d.tileGrid[3, 4], d.colliderGrid[3, 4]));
             Assert.Equal(layers, (Layer(t, "grass")[3][4], Layer(t, "dirt")[3][4], Layer(t, "water")[3][4]));
         }
+        var builder = new GameObject("ClientWorld").AddComponent<WorldBuilder>();
+        builder.LoadBiomeData(t.GetMapJSON());
+        Assert.Null(TileName((TilePlacement)builder.currentBiome, 3, 4));
+        Assert.NotNull(TileName((TilePlacement)builder.currentBiome, 3, 5));
 
         var props = Get<List<PropData>>(t, "props");
         PropData tree = props.First(p => p.type.StartsWith("Tree"));
