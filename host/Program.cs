@@ -2,6 +2,7 @@
 // runs the frame loop at about 60 frames a second and feeds the commands typed on standard input.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 
 public static class Program
@@ -56,6 +58,7 @@ public static class Program
     static int Command(string[] words, TextWriter output)
     {
         string arg = words.Length > 1 ? words[1] : "", rest = words.Length > 2 ? words[2] : "";
+        if (words[0] == "show" && rest != "") arg += " " + rest;
         GameObject go = EngineLoop.Objects.FirstOrDefault(g => g.name == arg && g.activeInHierarchy) ?? EngineLoop.Find(arg);
         switch (words[0])
         {
@@ -75,6 +78,12 @@ public static class Program
             case "press": EngineLoop.PressMouse(); break;
             case "frames": return int.Parse(arg);
             case "show": output.WriteLine(Show(arg, go)); break;
+            case "send":
+                // as the web page's SendMessage: the named public method of each script, given the text
+                string[] call = rest.Split(' ', 2);
+                foreach (MonoBehaviour script in go.GetComponentsInChildren<MonoBehaviour>(true).Where(s => s.gameObject == go))
+                    script.GetType().GetMethod(call[0], new[] { typeof(string) })?.Invoke(script, new object[] { call.Length > 1 ? call[1] : "" });
+                break;
             default: output.WriteLine("unknown command: " + words[0]); break;
         }
         return 0;
@@ -87,11 +96,14 @@ public static class Program
         string text = go.GetComponent<Text>()?.text ?? go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<InputField>()?.text ?? go.GetComponent<TMP_InputField>()?.text;
         Sprite sprite = go.GetComponent<SpriteRenderer>()?.sprite ?? go.GetComponent<Image>()?.sprite;
         var dropdown = go.GetComponent<TMP_Dropdown>();
+        var tiles = go.GetComponent<Tilemap>() is Tilemap map ? (IDictionary<Vector3Int, TileBase>)Scenes.Get(map, "tiles") : null;
         return name + ": active=" + go.activeInHierarchy
             + (text != null ? " text=\"" + text.Replace("\n", "\\n") + "\"" : "")
             + (go.GetComponent<Toggle>() is Toggle t ? " toggle=" + (t.isOn ? "on" : "off") : "")
             + (dropdown ? " choice=" + dropdown.value + ":" + dropdown.options.ElementAtOrDefault(dropdown.value)?.text : "")
             + (sprite ? " sprite=" + sprite.name + " " + sprite.texture.width + "x" + sprite.texture.height : "")
+            + (tiles != null ? " tiles=" + string.Join(" ", tiles.Values.GroupBy(t => t.name).Select(g => g.Key + ":" + g.Count())) : "")
+            + (EngineLoop.Labels.TryGetValue(go, out string label) ? " label=\"" + label + "\"" : "")
             + " position=" + go.transform.position;
     }
 }

@@ -20,12 +20,14 @@ public abstract class EngineTest
         EngineLoop.NoGraphics = false;
         UnityEngine.Random.InitState(1);
         scenesHooked = false;
+        web?.Stop();
+        web = null;
+        Environment.SetEnvironmentVariable("WEB_STANDIN_URL", null);
     }
 
-    /// <summary>Points the game's web services at a fresh, empty replacement.</summary>
+    /// <summary>Points the game's web services at a fresh, empty replacement; without it they are offline.</summary>
     protected static string StartWebServices()
     {
-        web?.Stop();
         web = new WebServer().Start();
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", web.Url);
         return web.Url;

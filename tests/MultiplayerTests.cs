@@ -53,7 +53,8 @@ public class MultiplayerTests : EngineTest
         api.StartCoroutine(api.SaveAvatar("alice", Avatar, a => id = a.id));
         Until(() => id != null);
         PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { ["SelectedAvatar"] = id } }, null, null);
-        Load("World");
+        // AI off: AI textures arriving after the join would change the server's map from the one sent
+        Load("World", gm => Find<Toggle>("AIEnable").isOn = false);
         byte[] map = null;
         Until(() => NetworkClient.isConnected);
         NetworkClient.RegisterHandler<MapMessage>(m => map = m.mapArr);

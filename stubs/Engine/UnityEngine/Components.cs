@@ -90,7 +90,7 @@ namespace UnityEngine
     {
         public static Color color = Color.white;
         public static GUISkin skin = new GUISkin();
-        /// <summary>Nothing is drawn here.</summary>
-        public static void Label(Rect position, string text) { }
+        /// <summary>Nothing is drawn; the text is kept as the drawing object's label for this frame.</summary>
+        public static void Label(Rect position, string text) => EngineLoop.Labels[EngineLoop.current.gameObject] = text;
     }
 }

@@ -26,6 +26,9 @@ namespace UnityEngine
         /// <summary>Whether SystemInfo reports no graphics device, as with the -nographics flag.</summary>
         public static bool NoGraphics { get => noGraphics; set => noGraphics = value; }
         public static bool EchoLogs = true;
+        /// <summary>The text each object's OnGUI drew with GUI.Label in the last frame.</summary>
+        public static readonly Dictionary<GameObject, string> Labels = new Dictionary<GameObject, string>();
+        internal static MonoBehaviour current;
 
         /// <summary>Forgets every object, scene, input and network state: a fresh engine.</summary>
         public static void Reset()
@@ -41,6 +44,7 @@ namespace UnityEngine
             deferred.Clear();
             inputs.Clear();
             Logs.Clear();
+            Labels.Clear();
             building = buildingAsset = false;
             activeScene = "";
             pendingScene = null;
@@ -97,6 +101,7 @@ namespace UnityEngine
                 foreach (Coroutine co in b.coroutines.ToList())
                     if (b.isActiveAndEnabled && b.coroutines.Contains(co) && co.Step()) b.coroutines.Remove(co);
             ForEach("LateUpdate");
+            Labels.Clear();
             ForEach("OnGUI");
             ClearInput();
             DestroyPending();
@@ -137,7 +142,7 @@ namespace UnityEngine
         static void ForEach(string method)
         {
             foreach (MonoBehaviour b in Live().ToList())
-                if (b.started && b.isActiveAndEnabled) Call(b, method);
+                if (b.started && b.isActiveAndEnabled) Call(current = b, method);
         }
 
         internal static void Write(string message)
