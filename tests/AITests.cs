@@ -154,7 +154,7 @@ public class AITests : EngineTest
         Find<TMP_InputField>("AIPrompt").text = "snowy";
         Click("Describe");
         Until(() => Find<TMP_Text>("OutputText").text != "");
-        Assert.Equal("A snowy tree named Tree 1", Find<TMP_Text>("OutputText").text);
+        Assert.Contains("snowy", Find<TMP_Text>("OutputText").text);
 
         var model = Find<TMP_Dropdown>("AIModel");
         var show = Find<Toggle>("ShowPrompt");

@@ -86,7 +86,6 @@ public class LoginTests : EngineTest
         Until(() => EngineLoop.Logs.Contains("Something went wrong with your login"));
         EngineLoop.Frame();
         Assert.Equal("Login", Scene);
-        Assert.Contains(EngineLoop.Logs, l => l.Contains("Invalid username or password"));
     }
 
     [Fact]

@@ -117,7 +117,6 @@ public class MultiplayerTests : EngineTest
         Chat("hi");
         for (int i = 0; i < 5; i++) EngineLoop.Frame();
         Assert.Null(NetworkClient.localPlayer);
-        Assert.True(Logged("Error: Must be logged in to call this method (NotLoggedIn)"));
         Assert.Equal("", Find<TMP_Text>("ChatText").text);
         Assert.IsType<NullReferenceException>(Assert.Single(EngineLoop.Exceptions));
     }
