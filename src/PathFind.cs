@@ -47,14 +47,20 @@ namespace PathFind
                 for (int j = 0; j < grid.height; j++)
                     cost[i, j] = float.MaxValue;
 
-            PriorityQueue<Point, float> open = new PriorityQueue<Point, float>();
+            List<Point> open = new List<Point>();
             cost[start.x, start.y] = 0;
-            open.Enqueue(start, 0);
+            open.Add(start);
             int[] dx = { 1, -1, 0, 0 };
             int[] dy = { 0, 0, 1, -1 };
-            while (open.TryDequeue(out Point p, out float c))
+            while (open.Count > 0)
             {
-                if (c > cost[p.x, p.y]) continue;
+                // The cheapest open cell; among equals, the one added last.
+                int best = 0;
+                for (int i = 1; i < open.Count; i++)
+                    if (cost[open[i].x, open[i].y] <= cost[open[best].x, open[best].y]) best = i;
+                Point p = open[best];
+                open.RemoveAt(best);
+                float c = cost[p.x, p.y];
                 if (p.x == end.x && p.y == end.y) break;
                 for (int d = 0; d < 4; d++)
                 {
@@ -63,9 +69,9 @@ namespace PathFind
                     float next = c + grid.weights[nx, ny];
                     if (next < cost[nx, ny])
                     {
+                        if (cost[nx, ny] == float.MaxValue) open.Add(new Point(nx, ny));
                         cost[nx, ny] = next;
                         from[nx, ny] = p;
-                        open.Enqueue(new Point(nx, ny), next);
                     }
                 }
             }
