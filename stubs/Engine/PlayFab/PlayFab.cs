@@ -13,7 +13,7 @@ namespace PlayFab
         public static string TitleId = "";
     }
 
-    public enum PlayFabErrorCode { AccountNotFound = 1001, InvalidUsernameOrPassword = 1142, NotLoggedIn = 1074 }
+    public enum PlayFabErrorCode { InvalidUsernameOrPassword = 1142, NotLoggedIn = 1074 }
 
     public class PlayFabError
     {

@@ -21,7 +21,7 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
 
         /// <summary>The first active camera tagged MainCamera.</summary>
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.tag == "MainCamera");
 
         /// <summary>Screen points are world units here, so the screen point maps onto the world plane it names.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position) => new Vector3(position.x, position.y, transform.position.z + position.z);
@@ -36,7 +36,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
         internal virtual bool Contains(Vector2 point) => false;
     }
 
@@ -46,7 +45,7 @@ namespace UnityEngine
 
         internal override bool Contains(Vector2 point)
         {
-            Vector2 center = (Vector2)transform.position + offset;
+            Vector2 center = transform.position;
             return Mathf.Abs(point.x - center.x) <= size.x / 2 && Mathf.Abs(point.y - center.y) <= size.y / 2;
         }
     }

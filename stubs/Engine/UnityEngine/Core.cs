@@ -20,7 +20,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => name;
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, null);
@@ -79,7 +78,7 @@ namespace UnityEngine
             var before = Behaviours().Where(b => b.isActiveAndEnabled).ToList();
             active = value;
             if (value) EngineLoop.Wake(Behaviours());
-            else foreach (var b in before) { b.coroutines.Clear(); EngineLoop.Call(b, "OnDisable"); }
+            else foreach (var b in before) b.coroutines.Clear();
         }
 
         internal IEnumerable<MonoBehaviour> Behaviours() =>
@@ -124,8 +123,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public bool CompareTag(string value) => tag == value;
     }
 
     public class Component : Object
@@ -138,26 +135,11 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string value) => gameObject.CompareTag(value);
     }
 
     public class Behaviour : Component
     {
-        private bool _enabled = true;
-        public bool enabled
-        {
-            get => _enabled;
-            set
-            {
-                if (_enabled == value) return;
-                _enabled = value;
-                if (this is MonoBehaviour b && gameObject.live && gameObject.activeInHierarchy)
-                {
-                    if (value) EngineLoop.Wake(new[] { b }, enabling: true);
-                    else EngineLoop.Call(b, "OnDisable");
-                }
-            }
-        }
+        public bool enabled { get; set; } = true;
         public bool isActiveAndEnabled => enabled && gameObject.live && gameObject.activeInHierarchy;
     }
 
@@ -200,7 +182,7 @@ namespace UnityEngine
             set => localPosition = _parent == null ? value : value - _parent.position;
         }
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root => _parent == null ? this : _parent.root;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
@@ -230,32 +212,18 @@ namespace UnityEngine
         internal override bool ready => isDone;
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        object waiting;
-        internal bool done;
+        readonly IEnumerator routine;
 
-        internal Coroutine(IEnumerator routine) { stack.Push(routine); }
-        internal override bool ready => done;
+        internal Coroutine(IEnumerator routine) { this.routine = routine; }
 
         // Runs until the next yield; true when the routine has finished.
         internal bool Step()
         {
-            if (waiting is YieldInstruction y && !y.ready) return false;
-            waiting = null;
-            while (stack.Count > 0)
-            {
-                IEnumerator top = stack.Peek();
-                bool moved;
-                try { moved = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); stack.Clear(); break; }
-                if (!moved) { stack.Pop(); continue; }
-                if (top.Current is IEnumerator nested) { stack.Push(nested); continue; }
-                waiting = top.Current;
-                return false;
-            }
-            return done = true;
+            if (routine.Current is YieldInstruction y && !y.ready) return false;
+            try { return !routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); return true; }
         }
     }
 
@@ -267,8 +235,8 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float deltaTime { get; } = 1f / 60f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static int frameCount { get; internal set; }
     }
 

@@ -81,10 +81,9 @@ namespace UnityEngine
         }
 
         /// <summary>Runs one frame: input, network, Start, Update, coroutines, LateUpdate, OnGUI, then destruction and scene loading.</summary>
-        public static void Frame(float deltaTime = 1f / 60f)
+        public static void Frame()
         {
-            Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
+            Time.time += Time.deltaTime;
             Time.frameCount++;
             foreach (Action input in inputs.ToList()) input();
             inputs.Clear();
@@ -146,14 +145,13 @@ namespace UnityEngine
             if (EchoLogs) Console.WriteLine(message);
         }
 
-        internal static void Wake(IEnumerable<MonoBehaviour> behaviours, bool enabling = false)
+        internal static void Wake(IEnumerable<MonoBehaviour> behaviours)
         {
             foreach (MonoBehaviour b in behaviours.ToList())
             {
                 if (!b.gameObject.live || !b.gameObject.activeInHierarchy) continue;
                 if (building && !b.awoken) { deferred.Add(b); continue; }
                 if (!b.awoken) { b.awoken = true; Call(b, "Awake"); }
-                if (b.enabled && b.gameObject.live) Call(b, "OnEnable");
             }
         }
 
@@ -191,11 +189,7 @@ namespace UnityEngine
             }
             else if (o is Component c)
             {
-                if (c is MonoBehaviour b && b.awoken)
-                {
-                    if (b.isActiveAndEnabled) Call(b, "OnDisable");
-                    Call(b, "OnDestroy");
-                }
+                if (c is MonoBehaviour b && b.awoken) Call(b, "OnDestroy");
                 if (c is MonoBehaviour m) m.coroutines.Clear();
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
@@ -221,7 +215,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; set; }
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {

@@ -1,7 +1,7 @@
 // Stand-in for Unity's asset loading (Resources, JsonUtility) and image types (Texture2D, Sprite,
 // ImageConversion). Assets are JSON files under Resources/ beside the program: a scriptable object
-// is its fields; a prefab game object is {"name", "tag", "components": [{"type", fields...}],
-// "children"}; a sprite is a PNG data URL; a tile is its name.
+// is its fields; a prefab game object is {"name", "tag", "components": [{"type", fields...}]}; a
+// sprite is a PNG data URL; a tile is its name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,12 +66,12 @@ namespace UnityEngine
 
         internal static object Read(JToken json, Type type)
         {
-            if (type == typeof(Sprite) || type == typeof(Texture2D))
+            if (type == typeof(Sprite))
             {
                 string url = (string)json;
                 var tex = new Texture2D(1, 1);
                 tex.LoadImage(Convert.FromBase64String(url.Substring(url.IndexOf(',') + 1)));
-                return type == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : tex;
+                return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
             }
             if (typeof(Tilemaps.TileBase).IsAssignableFrom(type))
                 return new Tilemaps.Tile { name = (string)json };
@@ -89,8 +89,6 @@ namespace UnityEngine
             var go = new GameObject((string)jo["name"]) { tag = (string)jo["tag"] ?? "Untagged" };
             foreach (JObject c in jo["components"] ?? new JArray())
                 serializer.Populate(c.CreateReader(), go.AddComponent(TypeNamed((string)c["type"])));
-            foreach (JObject child in jo["children"] ?? new JArray())
-                Build(child).transform.SetParent(go.transform, false);
             return go;
         }
 
@@ -112,7 +110,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public int width, height;
-        internal byte[] data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
@@ -126,7 +123,6 @@ namespace UnityEngine
             if (data == null || data.Length < 24 || !data.Take(8).SequenceEqual(signature)) return false;
             tex.width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
             tex.height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            tex.data = data;
             return true;
         }
     }
@@ -134,10 +130,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+            new Sprite { texture = texture, name = "" };
     }
 }

@@ -35,7 +35,7 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
 
-        void OnEnable() => current = this;
+        void Awake() => current = this;
         public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         /// <summary>Whether the pointer is over a UI element (set by the host's input).</summary>
         public bool IsPointerOverGameObject() => pointerOverUI;
@@ -119,7 +119,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
