@@ -13,11 +13,7 @@ public class AIDB : MonoBehaviour
 {
     public static AIDB getInstance;
 
-    [SerializeField] private bool useCors = false;
-
     private string baseUrl = "https://spritesheet-holder.sprites.example/";
-
-    private string url => useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl;
 
     void Awake()
     {
@@ -33,12 +29,12 @@ public class AIDB : MonoBehaviour
         form.AddField("width", width.ToString());
         form.AddField("height", height.ToString());
 
-        StartCoroutine(Send(UnityWebRequest.Post(url + "sprite", form), callback));
+        StartCoroutine(Send(UnityWebRequest.Post(baseUrl + "sprite", form), callback));
     }
 
     public void GetSpriteData(string id, Action<SpriteData> callback)
     {
-        StartCoroutine(Send(UnityWebRequest.Get(url + "sprite?id=" + id), callback));
+        StartCoroutine(Send(UnityWebRequest.Get(baseUrl + "sprite?id=" + id), callback));
     }
 
     /// <summary>
@@ -46,7 +42,7 @@ public class AIDB : MonoBehaviour
     /// </summary>
     public void GetSpriteIDs(Action<List<SpriteId>> callback)
     {
-        StartCoroutine(Send(UnityWebRequest.Get(url + "sprite_ids"), callback));
+        StartCoroutine(Send(UnityWebRequest.Get(baseUrl + "sprite_ids"), callback));
     }
 
     private IEnumerator Send<T>(UnityWebRequest request, Action<T> callback) where T : class

@@ -3,7 +3,7 @@ using System;
 [Serializable]
 public class Forest
 {
-    public int Size = 50;
+    public int Size;
     public ForestData data;
     [NonSerialized] public Perlin noiseMap;
 
@@ -29,8 +29,8 @@ public class Forest
 public class ForestData
 {
     public int grassTileId;
-    public int dirtTileId = 1;
-    public int waterTileId = 2;
+    public int dirtTileId;
+    public int waterTileId;
     public float lakesProbability;
     public int minPondSize;
     public float secondLayerNoiseVariability;

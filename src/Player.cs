@@ -18,8 +18,24 @@ public class Player : NetworkBehaviour
     [SyncVar] public string displayName;
     [SyncVar(hook = nameof(OnAvatarIdChanged))] public string avatarId;
     // Mirror's weaver generates these for the SyncVars; the avatar id's setter calls its hook.
-    public string NetworkdisplayName { get => displayName; set => displayName = value; }
-    public string NetworkavatarId { get => avatarId; set { string old = avatarId; avatarId = value; if (old != value) OnAvatarIdChanged(old, value); } }
+    public string NetworkdisplayName{
+        get{
+            return displayName;
+        }
+        set{
+            displayName = value;
+        }
+    }
+    public string NetworkavatarId{
+        get{
+            return avatarId;
+        }
+        set{
+            string old = avatarId;
+            avatarId = value;
+            if(old != value)OnAvatarIdChanged(old, value);
+        }
+    }
 
     private GameObject petObj;
     public bool isTalking = false;

@@ -17,12 +17,12 @@ public class PlayerVitals : MonoBehaviour
 
     void Start()
     {
-        if (healthBar) healthBar.UpdateHealth(currentHealth, maxHealth);
+        healthBar.UpdateHealth(currentHealth, maxHealth);
     }
 
     public void TestTakeDmg()
     {
         currentHealth = Mathf.Max(currentHealth - testDamage, 0f);
-        if (healthBar) healthBar.UpdateHealth(currentHealth, maxHealth);
+        healthBar.UpdateHealth(currentHealth, maxHealth);
     }
 }

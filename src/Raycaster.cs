@@ -17,7 +17,6 @@ public class Raycaster : MonoBehaviour
     void Update()
     {
         lastRend = null;
-        if (!Camera.main) return;
 
         Vector3 worldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         Collider2D col = Physics2D.OverlapPoint(worldPoint);

@@ -14,7 +14,7 @@ public class SpriteChanger : MonoBehaviour
         SpriteRenderer rend = GetComponent<SpriteRenderer>();
         StartCoroutine(api.GetAvatarData(avatarId, avatar =>
         {
-            if (avatar == null || !rend) return;
+            if (avatar == null) return;
 
             Texture2D tex = new Texture2D(1, 1);
             if (tex.LoadImage(Convert.FromBase64String(avatar.data.Substring(ConstantVars.B64_COUNT))))
