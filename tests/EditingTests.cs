@@ -17,7 +17,7 @@ public class EditingTests : EngineTest
     static void Select(string item) => Items.First(i => i._name == item).GetComponent<Button>().onClick.Invoke();
     static void Click(string button) => Find<Button>(button).onClick.Invoke();
     static GameObject Placer => EngineLoop.Find("Placers").transform.Cast<Transform>().Select(t => t.gameObject).LastOrDefault();
-    static PropData[] Outside => Biome.SaveBiome().props.Where(p => p.loc.Item1 < 0).ToArray();
+    static PropData[] Outside => Biome.SaveBiome().props.Where(p => p.loc.Item1 < -0.5f).ToArray(); // left of column 0, where no prop is generated
 
     static void Join()
     {
