@@ -28,6 +28,7 @@ public abstract class EngineTest
     /// <summary>Points the game's web services at a fresh, empty replacement; without it they are offline.</summary>
     protected static string StartWebServices()
     {
+        web?.Stop();
         web = new WebServer().Start();
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", web.Url);
         return web.Url;

@@ -111,19 +111,15 @@ public class WebTests : EngineTest
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", "http://127.0.0.1:" + port);
-        try
-        {
-            Assert.Null(Run<Api.AvatarId>(cb => api.SaveAvatar("web-f", "x", cb)));
-            Assert.Null(Run<Api.AvatarData>(cb => api.GetAvatarData("1", cb)));
-            Assert.False(Run<bool>(cb => api.DeleteAvatar("1", cb)));
-            Assert.Null(Run<string>(cb => api.GetAvatarIds(cb)));
-            Assert.Null(IdsOf("web-f"));
-            Assert.Null(Wait<SpriteId>(cb => db.SaveSprite("web-f", "x", 1, 1, 1, cb)));
-            Assert.Null(Wait<SpriteData>(cb => db.GetSpriteData("1", cb)));
-            Assert.Null(Wait<List<SpriteId>>(db.GetSpriteIDs));
-            Assert.Equal(8, EngineLoop.Logs.Count(l => l.StartsWith("Error: ")));
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-        finally { StartWebServices(); }
+        Assert.Null(Run<Api.AvatarId>(cb => api.SaveAvatar("web-f", "x", cb)));
+        Assert.Null(Run<Api.AvatarData>(cb => api.GetAvatarData("1", cb)));
+        Assert.False(Run<bool>(cb => api.DeleteAvatar("1", cb)));
+        Assert.Null(Run<string>(cb => api.GetAvatarIds(cb)));
+        Assert.Null(IdsOf("web-f"));
+        Assert.Null(Wait<SpriteId>(cb => db.SaveSprite("web-f", "x", 1, 1, 1, cb)));
+        Assert.Null(Wait<SpriteData>(cb => db.GetSpriteData("1", cb)));
+        Assert.Null(Wait<List<SpriteId>>(db.GetSpriteIDs));
+        Assert.Equal(8, EngineLoop.Logs.Count(l => l.StartsWith("Error: ")));
+        Assert.Empty(EngineLoop.Exceptions);
     }
 }
