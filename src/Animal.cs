@@ -58,7 +58,7 @@ public class Animal : MonoBehaviour
             animator.SetFloat("Speed", dir.sqrMagnitude);
 
             //move as a follower
-            rb.MovePosition(rb.position + dir * moveSpeed * Time.fixedDeltaTime);
+            rb.MovePosition(rb.position + dir * moveSpeed * Time.deltaTime);
         }
 
         animator.SetBool("Moving", moving);

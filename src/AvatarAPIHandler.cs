@@ -38,7 +38,7 @@ public class AvatarAPIHandler : MonoBehaviour
     {
         // The id is appended without escaping, so it must already be URL-safe.
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar?id=" + avatarId;
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
 
         yield return request.SendWebRequest();
 
@@ -67,7 +67,7 @@ public class AvatarAPIHandler : MonoBehaviour
         form.AddField("owner", ownerId);
         form.AddField("data", avatarData);
 
-        UnityWebRequest request = UnityWebRequest.Post(url, form);
+        using UnityWebRequest request = UnityWebRequest.Post(url, form);
 
         yield return request.SendWebRequest();
 
@@ -92,7 +92,7 @@ public class AvatarAPIHandler : MonoBehaviour
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar?id=" + avatarId;
 
-        UnityWebRequest request = UnityWebRequest.Delete(url);
+        using UnityWebRequest request = UnityWebRequest.Delete(url);
 
         yield return request.SendWebRequest();
 
@@ -113,7 +113,7 @@ public class AvatarAPIHandler : MonoBehaviour
     public IEnumerator GetAvatarIds(Action<string> callback)
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar_ids";
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
 
         yield return request.SendWebRequest();
 
@@ -135,7 +135,7 @@ public class AvatarAPIHandler : MonoBehaviour
     public IEnumerator GetAvatarIdsOf(string ownerId, Action<List<AvatarId>> callback)
     {
         string url = (useCors ? ConstantVars.CORS_URL + baseUrl : baseUrl) + "avatar_ids_of?owner=" + ownerId;
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
 
         yield return request.SendWebRequest();
 

@@ -23,7 +23,7 @@ public class GameManager : NetworkManager
     bool testAsHost = false;
 
     [SerializeField] string serverUsername = "server-user";
-    [SerializeField] string serverPassword = "SERVER_PASSWORD";
+    [SerializeField] string serverPassword = Environment.GetEnvironmentVariable("SERVER_PASSWORD");
     [SerializeField] GameObject prefab;
     [SerializeField] Transform[] spawnPositions;
     [SerializeField] SimpleWebTransport wbTransport;
@@ -79,13 +79,11 @@ public class GameManager : NetworkManager
 
                 urlInput.text = portInput.text = "";
 
-                if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(port))
+                if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(port) || !ushort.TryParse(port, out ushort s_port) || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
                     return;
 
-                ushort s_port = ushort.Parse(port);
-
                 wbTransport.port = s_port;
-                StartClient(new Uri(url));
+                StartClient(uri);
                 ui.SetActive(false);
             });
         }
@@ -168,8 +166,11 @@ public class GameManager : NetworkManager
     // Run on Server
     public void OnChatMessage(NetworkConnectionToClient conn, ChatMessage msg)
     {
-        msg.userName = conn.identity.GetComponent<Player>().displayName;
-        NetworkServer.SendToAll(msg);
+        if (conn.identity)
+        {
+            msg.userName = conn.identity.GetComponent<Player>().displayName;
+            NetworkServer.SendToAll(msg);
+        }
     }
 
     // Run on Server

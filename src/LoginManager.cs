@@ -89,7 +89,7 @@ public class LoginManager : MonoBehaviour
 
     private void OnLoginSuccess(LoginResult result)
     {
-        PlayFabClientAPI.GetUserData(new GetUserDataRequest(), response => {
+        PlayFabClientAPI.GetUserData(new GetUserDataRequest() { AuthenticationContext = result.AuthenticationContext }, response => {
             userId = response.Request.AuthenticationContext == null ? "123456" : response.Request.AuthenticationContext.PlayFabId;
 
             if (response.Data.ContainsKey("onboarded")) // check if has "onboarded" key

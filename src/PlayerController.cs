@@ -60,7 +60,7 @@ public class PlayerController : NetworkBehaviour
                 }
             }
 
-        rb.MovePosition(rb.position + move * (inputSprint? sprintSpeed:moveSpeed) * Time.fixedDeltaTime);
+        rb.MovePosition(rb.position + move * (inputSprint? sprintSpeed:moveSpeed) * Time.deltaTime);
         }
     }
 

@@ -23,6 +23,7 @@ public abstract class EngineTest
         web?.Stop();
         web = null;
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", null);
+        Environment.SetEnvironmentVariable("SERVER_PASSWORD", null);
     }
 
     /// <summary>Points the game's web services at a fresh, empty replacement; without it they are offline.</summary>

@@ -19,6 +19,9 @@ public class HostTests : EngineTest
     {
         StartWebServices();
         EngineLoop.NoGraphics = true;
+        // the server account's password comes from the setting
+        System.Environment.SetEnvironmentVariable("SERVER_PASSWORD", "s3cret");
+        LogIn("server-user", "s3cret");
         string output = Run(new[] { "-batchmode", "-nographics", "--scene", "World" }, "frames 10\nshow Layer 0\nshow Tree 1(Clone)");
         Assert.True(NetworkServer.active);
         Assert.False(NetworkClient.active);

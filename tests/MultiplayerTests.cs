@@ -118,7 +118,7 @@ public class MultiplayerTests : EngineTest
         for (int i = 0; i < 5; i++) EngineLoop.Frame();
         Assert.Null(NetworkClient.localPlayer);
         Assert.Equal("", Find<TMP_Text>("ChatText").text);
-        Assert.IsType<NullReferenceException>(Assert.Single(EngineLoop.Exceptions));
+        Assert.Empty(EngineLoop.Exceptions);
     }
 
     [Fact]
@@ -153,13 +153,13 @@ public class MultiplayerTests : EngineTest
         float y = p.transform.position.y;
         EngineLoop.SetAxis("Vertical", 1);
         EngineLoop.Frame();
-        Assert.Equal(y + 0.02f, p.transform.position.y, 4);
+        Assert.Equal(y + Time.deltaTime, p.transform.position.y, 4);
         Assert.True(anim.GetBool("Moving"));
         Assert.Equal(1, anim.GetFloat("Speed"));
         Assert.Equal(1, anim.GetFloat("Horizontal")); // the code feeds y to "Horizontal"
         EngineLoop.HoldKey(KeyCode.LeftShift, true);
         for (int i = 0; i < 20; i++) EngineLoop.Frame();
-        Assert.Equal(y + 1.02f, p.transform.position.y, 4);
+        Assert.Equal(y + 51 * Time.deltaTime, p.transform.position.y, 4);
         EngineLoop.SetAxis("Vertical", 0);
         EngineLoop.Frame();
         Assert.False(anim.GetBool("Moving"));

@@ -76,7 +76,7 @@ namespace PlayFab
                     return;
                 }
                 current = account;
-                resultCallback?.Invoke(new LoginResult { PlayFabId = account.id });
+                resultCallback?.Invoke(new LoginResult { AuthenticationContext = new PlayFabAuthenticationContext { PlayFabId = account.id } });
             });
         }
 
@@ -94,11 +94,7 @@ namespace PlayFab
         }
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback) =>
-            Answer(() =>
-            {
-                request.AuthenticationContext = new PlayFabAuthenticationContext { PlayFabId = current.id };
-                return new GetUserDataResult { Request = request, Data = current.data.ToDictionary(p => p.Key, p => new UserDataRecord { Value = p.Value }) };
-            }, resultCallback, errorCallback);
+            Answer(() => new GetUserDataResult { Request = request, Data = current.data.ToDictionary(p => p.Key, p => new UserDataRecord { Value = p.Value }) }, resultCallback, errorCallback);
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback) =>
             Answer(() =>
@@ -132,7 +128,7 @@ namespace PlayFab.ClientModels
 
     public class LoginResult
     {
-        public string PlayFabId;
+        public PlayFabAuthenticationContext AuthenticationContext;
     }
 
     public class GetUserDataRequest : PlayFabRequestCommon { }

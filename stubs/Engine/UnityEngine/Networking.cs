@@ -29,7 +29,7 @@ namespace UnityEngine.Networking
         public override bool isDone => task.IsCompleted;
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { Success, ConnectionError, ProtocolError }
 
@@ -50,6 +50,8 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, HttpMethod.Post) { content = new FormUrlEncodedContent(formData.fields) };
         public static UnityWebRequest Post(string uri, string postData, string contentType) =>
             new UnityWebRequest(uri, HttpMethod.Post) { content = new StringContent(postData, Encoding.UTF8, contentType) };
+
+        public void Dispose() => content?.Dispose();
 
         public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation { task = Send() };
 
