@@ -52,8 +52,8 @@ public class AIUI : MonoBehaviour
     private bool _generating = false;
 
     /// <summary>
-    /// Undo stack: each entry holds the sprite to restore; a new generation pushes here without
-    /// clearing the redo stack.
+    /// Undo stack: each entry holds the sprite to restore; a new generation pushes here and
+    /// clears the redo stack.
     /// </summary>
     private Stack<AIActions> _actions = new Stack<AIActions>();
     private Stack<AIActions> _undoneActions = new Stack<AIActions>();
@@ -99,10 +99,10 @@ public class AIUI : MonoBehaviour
         });
         generateButton.onClick.AddListener(() => {
             if(_generating) return;
-            // A clicked target takes priority; with multi-select off the target path is used even
-            // when nothing is targeted.
-            if(_lastRend || !multiSelectToggle.isOn) DoTargetGenerate();
-            else doGenerate();
+            // A clicked target takes priority; with multi-select off only a clicked target is
+            // generated.
+            if(_lastRend) DoTargetGenerate();
+            else if(multiSelectToggle.isOn) doGenerate();
         });
 
         undoButton.onClick.AddListener(() => {
@@ -218,6 +218,7 @@ public class AIUI : MonoBehaviour
             // With no matching objects, nothing is recorded, saved or synced.
             if(rends.Count > 0) {
                 _actions.Push(new AIActions(Regex.Replace(iio.Name, @"\d", string.Empty).Trim(), iio.Name , rends[0].sprite));
+                _undoneActions.Clear();
 
                 AIDB.getInstance.SaveSprite("1234", b64Strings[selectedIndex], 1, sprite.texture.width, sprite.texture.height, (SpriteId spriteId) => {
                     DoHandleGeneration(rends, spriteId, sprite);
@@ -395,6 +396,7 @@ public class AIUI : MonoBehaviour
     private void DoTargetGenerate()
     {
         SpriteRenderer rend = _lastRend;
+        string spriteName = _spriteName;
         GameObject obj = rend.gameObject;
         string type = obj.tag;
 
@@ -413,12 +415,14 @@ public class AIUI : MonoBehaviour
             Sprite sprite = Sprite.Create(tex2d, new Rect(0.0f, 0.0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
 
             //do an action and set the back and forth
-            _spriteName = StringExtentions.GetCleanName(_spriteName);
+            // The target taken when generate was pressed, since back or the dropdown clears it.
+            spriteName = StringExtentions.GetCleanName(spriteName);
 
-            string cleanActionName = _spriteName;
-            _spriteName = Regex.Replace(_spriteName, @"\d", string.Empty).Trim();
-            // Captures the sprite before it is replaced two lines down, so undo can restore it.
-            _actions.Push(new AIActions(_spriteName, cleanActionName, _lastRend.sprite));
+            string cleanActionName = spriteName;
+            spriteName = Regex.Replace(spriteName, @"\d", string.Empty).Trim();
+            // Captures the sprite before it is replaced below, so undo can restore it.
+            _actions.Push(new AIActions(spriteName, cleanActionName, rend.sprite));
+            _undoneActions.Clear();
 
             
             rend.sprite = sprite;

@@ -32,6 +32,8 @@ public class ObjectPool
 
 				poolObject.SetActive(false);
 				SpriteRenderer rend = poolObject.GetComponent<SpriteRenderer>();
+                if (!rend)
+                    rend = poolObject.GetComponentInChildren<SpriteRenderer>(true);
                 poolObject.GetComponent<Prop>().pool = this; // set reference
 
                 pooledObjects.Add(new PooledObject()
@@ -105,9 +107,9 @@ public class ObjectPool
 
                              poolObject.SetActive(false);
                              SpriteRenderer rend = poolObject.GetComponent<SpriteRenderer>();
-                             // if no sprite renderer, use child
+                             // if no sprite renderer, use child (inactive, as the object was just hidden)
                              if (!rend)
-                                 rend = poolObject.GetComponentInChildren<SpriteRenderer>();
+                                 rend = poolObject.GetComponentInChildren<SpriteRenderer>(true);
 
                              Texture2D tex = textures[textIndex].texture; // can do array like i did with instaniate (when building the biome)
                              Vector2 pivot = new Vector2(0.5f, 0.5f);

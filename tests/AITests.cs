@@ -96,6 +96,63 @@ public class AITests : EngineTest
     }
 
     [Fact]
+    public void BackWhileATargetIsGeneratingKeepsThatTargetAndItsUndo()
+    {
+        Join();
+        Find<Toggle>("AIEnable").isOn = true;
+        SpriteRenderer tree = Pooled("Tree", "Tree 2")[5];
+        Sprite old = tree.sprite;
+        EngineLoop.SetMouse(tree.transform.position.x, tree.transform.position.y);
+        EngineLoop.PressMouse();
+        EngineLoop.Frame();
+        Click("TargetYes");
+        Click("Generate");
+        Click("AIBack");
+        Until(() => tree.sprite.texture.width == 32);
+        Wait();
+        Click("AIUndo");
+        Assert.Same(old, tree.sprite);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void MultiSelectOffWithoutATargetGeneratesNothing()
+    {
+        Join();
+        OpenPanel();
+        Find<Toggle>("MultiSelect").isOn = false;
+        Click("Generate");
+        Wait();
+        Assert.All(Pooled("Tree", "Tree 1"), r => Assert.Equal(16, r.sprite.texture.width));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void PoolsWhoseRendererSitsOnAChildGetGeneratedTextures()
+    {
+        Join();
+        Find<Toggle>("AIEnable").isOn = true;
+        GameObject prefab = EngineLoop.Prefab(() =>
+        {
+            var root = new GameObject("Tree 9");
+            root.AddComponent<Prop>();
+            var art = new GameObject("Art");
+            art.transform.SetParent(root.transform);
+            art.AddComponent<SpriteRenderer>().sprite = Scenes.Art("tree");
+            return root;
+        });
+        var pool = new ObjectPool { data = new ObjPoolData { name = "Tree", type = "tree", useAI = true, amountPool = 2, objectsToPool = new[] { new ObjPoolData.ObjectToPool { obj = prefab } } } };
+        foreach (bool stepByStep in new[] { true, false })
+        {
+            // step by step loads the prefabs first and textures come after; else textures come first
+            pool.Run(stepByStep);
+            if (stepByStep) pool.GenerateTextures("snowy");
+            Until(() => pool.getObjectsOfName("Tree 9").Count(r => r.sprite.texture.width == 32) == 2);
+        }
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void AIPoolsGetStoredTexturesWhenTheWorldIsBuilt()
     {
         Join(aiAtBuild: true);
