@@ -220,10 +220,9 @@ public class EditingUI : MonoBehaviour
         
         if (MouseEditor.getInstance)
         {
-            // This runs after the dropdown change, so for any non-Tile category the mouse editor
-            // ends up on Layer1 even when the dropdown was just set to a different remembered
-            // layer.
-            MouseEditor.getInstance.SetEditingLayer(categoryName == "Tile" ? LayerEditing.Tile : LayerEditing.Layer1);
+            // Applies the dropdown's layer again, since setting the dropdown to the value it
+            // already shows raises no change, while the mouse editor may be on another layer.
+            ChangeEditingLayerDropdown(dropdown.value);
         }
     }
     public void UpdateItemsByCategory(string category)

@@ -54,6 +54,8 @@ public class MouseEditor : MonoBehaviour
     private ObjPoolData.ObjectToPool toBePlaced = null;
     private TileBase prevTile = null;
     private int selectedTile = 0;
+    //whether the last frame was in edit mode
+    private bool wasEditMode = false;
     private SpriteRenderer lastRend { get { return Raycaster.getInstance.lastRend; } }
     private bool addCollider { get { return EditingUI.getInstance.AddCollider; } }
     //prefabs placed in dungeon scenes
@@ -101,14 +103,21 @@ public class MouseEditor : MonoBehaviour
 
     void Update()
     {
-        // Headless builds have no mouse or camera, and outside edit mode the preview must not
-        // linger, so it is destroyed before returning.
+        // Headless builds have no mouse or camera, and outside edit mode the preview and the
+        // hilight tile must not linger, so they are removed before returning; the preview is
+        // built again on the return to edit mode.
         if (SystemInfo.graphicsDeviceType == GraphicsDeviceType.Null || !ModeSwitcher.Instance.isEditMode)
         {
             if (tempPlacer)
                 Destroy(tempPlacer);
+            if (wasEditMode && tilemap.GetTile(previousTileCoordinate) == hilightTile)
+                tilemap.SetTile(previousTileCoordinate, prevTile);
+            wasEditMode = false;
             return;
         }
+        if (!wasEditMode)
+            SetEditingLayer(currentLayer);
+        wasEditMode = true;
         if(editorEnabled)
         {
             if(currentLayer != LayerEditing.None)
@@ -218,7 +227,7 @@ public class MouseEditor : MonoBehaviour
         }
 
         //if we're leaving tile placement, put the actual tile for that position back from the hilight tile
-        if (prevLayer == LayerEditing.Tile && currentLayer != LayerEditing.Tile)
+        if (prevLayer == LayerEditing.Tile && currentLayer != LayerEditing.Tile && tilemap.GetTile(previousTileCoordinate) == hilightTile)
             tilemap.SetTile(previousTileCoordinate, prevTile);
 
         // The preview exists only for prop layers with the stamp tool, and it is created only when
@@ -299,8 +308,10 @@ public class MouseEditor : MonoBehaviour
             if (coordinates != previousTileCoordinate)
             {
                 // Restores the old cell before reading the new one; if the order were reversed,
-                // the hilight tile would be saved as the real tile.
-                tilemap.SetTile(previousTileCoordinate, prevTile);
+                // the hilight tile would be saved as the real tile. A cell that does not show the
+                // hilight (none shown yet) is left as it is.
+                if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
+                    tilemap.SetTile(previousTileCoordinate, prevTile);
                 prevTile = tilemap.GetTile(coordinates);
                 previousTileCoordinate = coordinates;
                 tilemap.SetTile(coordinates, hilightTile);
@@ -311,7 +322,8 @@ public class MouseEditor : MonoBehaviour
             {
                 // Over UI the real tile is shown and the click is ignored; the cell stays the
                 // same, so the hilight comes back only after the cursor moves to another cell.
-                tilemap.SetTile(previousTileCoordinate, prevTile);
+                if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
+                    tilemap.SetTile(previousTileCoordinate, prevTile);
                 return;
             }
 
@@ -367,14 +379,21 @@ public class MouseEditor : MonoBehaviour
                 bool hovering = EventSystem.current.IsPointerOverGameObject();
                 if (hovering)
                 {
-                    tilemap.SetTile(previousTileCoordinate, prevTile);
+                    if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
+                        tilemap.SetTile(previousTileCoordinate, prevTile);
                     return;
                 }
 
                 if (tempPlacer)
                 {
                     (int, int) ij = EditingUI.getInstance.GetSelectedItemIJ;
-                    NetworkClient.localPlayer.GetComponent<SyncEditing>().SpawnProp(ij.Item1, ij.Item2, tempPlacer.transform.position.x, tempPlacer.transform.position.y, EditingUI.getInstance.GetSpriteId, addCollider);
+                    // The previewed pool object is the one sent; it is a random one when the UI
+                    // has no pool object selected.
+                    List<EditObjectData> objects = getBiomeObjects;
+                    for (int i = 0; i < objects.Count; i++)
+                        if (PipelineRequester.getInstance.GetSelectedObject(objects[i].poolIndex, objects[i].objectindex) == toBePlaced)
+                            ij = (objects[i].poolIndex, objects[i].objectindex);
+                    NetworkClient.localPlayer.GetComponent<SyncEditing>().SpawnProp(ij.Item1, ij.Item2, tempPlacer.transform.position.x, tempPlacer.transform.position.y, ij.Item1 < 0 ? EditingUI.getInstance.GetSpriteId : "", addCollider);
                 }
             }
         }

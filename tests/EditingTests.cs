@@ -185,8 +185,10 @@ public class EditingTests : EngineTest
         Join();
         EditMode(true);
         Tilemap map = Biome.baseMap;
-        TileBase real = map.GetTile(Cell(3, 3));
+        TileBase real = map.GetTile(Cell(3, 3)), origin = map.GetTile(Cell(0, 0));
+        Assert.NotNull(origin);
         Mouse(0.5f, 0.5f);
+        Assert.Same(origin, map.GetTile(Cell(0, 0)));
         var dropdown = Find<TMP_Dropdown>("LayerDropdown");
         Click("Rock");
         Assert.Same(real, map.GetTile(Cell(3, 3)));
@@ -196,7 +198,38 @@ public class EditingTests : EngineTest
         Click("Tile");
         Assert.Equal((0, LayerEditing.Tile), (dropdown.value, Editor.currentLayer));
         Click("Rock");
-        Assert.Equal((3, LayerEditing.Layer1), (dropdown.value, Editor.currentLayer));
+        Assert.Equal((3, LayerEditing.Layer3), (dropdown.value, Editor.currentLayer));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void LeavingEditModeTakesTheHilightOffAndReturningBuildsThePreviewAgain()
+    {
+        Join();
+        EditMode(true);
+        Tilemap map = Biome.baseMap;
+        TileBase real = map.GetTile(Cell(3, 3));
+        Mouse(0.5f, 0.5f);
+        EditMode(false);
+        Assert.Same(real, map.GetTile(Cell(3, 3)));
+        EditMode(true);
+        Click("Tree");
+        EditMode(false);
+        Assert.Null(Placer);
+        EditMode(true);
+        Assert.NotNull(Placer);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void WithNothingSelectedTheStampPlacesTheRandomPropItShows()
+    {
+        Join();
+        EditMode(true);
+        Click("Tree");
+        string shown = Placer.name.Replace("(Clone)", "");
+        Mouse(-1f, -1f, true);
+        Assert.Equal(shown, Outside.Single().type);
         Assert.Empty(EngineLoop.Exceptions);
     }
 
