@@ -183,7 +183,12 @@ public class TilePlacement : IBiome
         }
 
         // The saved prop list is rebuilt from what actually gets spawned, so a second save
-        // reflects the positions after loading.
+        // reflects the positions after loading. The pools' reset hid their own objects; a tracked
+        // object still shown came from no pool, so it goes before it is spawned again.
+        for (int i = 0; i < objects[key].Count; i++)
+        {
+            if (objects[key][i] && objects[key][i].activeSelf) UnityEngine.Object.Destroy(objects[key][i]);
+        }
         props[key].Clear();
         objects[key].Clear();
 
@@ -199,6 +204,8 @@ public class TilePlacement : IBiome
                 {
                     loc = (obj.transform.position.x, obj.transform.position.y, 0f),
                     type = obj.GetCleanName(),
+                    layerVal = data.props[i].layerVal,
+                    addCollider = data.props[i].addCollider,
                     customSpriteId = data.props[i].customSpriteId
                 });
                 objects[key].Add(obj);
@@ -247,6 +254,8 @@ public class TilePlacement : IBiome
             {
                 loc = (pObj.obj.transform.position.x, pObj.obj.transform.position.y, 0f),
                 type = pObj.obj.GetCleanName(),
+                layerVal = data.props[i].layerVal,
+                addCollider = data.props[i].addCollider,
                 customSpriteId = data.props[i].customSpriteId
             });
             objects[key].Add(pObj.obj);
@@ -304,18 +313,20 @@ public class TilePlacement : IBiome
 
     /// <summary>
     /// Checks run in order and the first match wins, so the more specific words come first:
-    /// "tallGrass" must reach the tall grass pool before "grass" matches, and "bigRock" must reach
-    /// the big rock pool before "rock" matches. Only the part of the type before the first space is
-    /// passed in.
+    /// "tallGrass" and "grassRock" must reach their pools before "grass" matches, and "bigRock" and
+    /// "dirtRock" must reach theirs before "rock" matches. Only the part of the type before the
+    /// first space is passed in.
     /// </summary>
     private ObjectPool getPoolOfType(string type)
     {
         type = type.ToLower().Trim();
 
         if (type.Contains("tall")) return tallGrassPool;
+        else if (type.Contains("grassrock")) return grassRockPool;
         else if (type.Contains("grass")) return grassPool;
         else if (type.Contains("tree")) return treePool;
         else if (type.Contains("big")) return bigRocksPool;
+        else if (type.Contains("dirtrock")) return dirtRockPool;
         else if (type.Contains("rock")) return rockPool;
         else if (type.Contains("dead")) return deadTreePool;
         else if (type.Contains("mashroom")) return mashroomPool;

@@ -90,7 +90,9 @@ public class WorldTests : EngineTest
         AIDB.getInstance.SaveSprite("ann", Png(24, 20), 1, 24, 20, s => id = s.id);
         Until(() => id != null);
         server.SetProp("Custom(Clone)", 1.5f, 2.5f, 7, false, id);
+        server.SetProp("GrassRock 1(Clone)", 2.5f, 3.5f, 9, true, "");
         BiomeData sent = server.SaveBiome();
+        Assert.Contains(sent.props, p => p.type == "DirtRock 1");
 
         var builder = new GameObject("ClientWorld").AddComponent<WorldBuilder>();
         builder.LoadBiomeData(server.GetMapJSON());
@@ -98,7 +100,8 @@ public class WorldTests : EngineTest
         BiomeData got = client.SaveBiome();
         Assert.Equal(sent.tileGrid, got.tileGrid);
         Assert.Equal(sent.colliderGrid, got.colliderGrid);
-        Assert.Equal(sent.props.Select(p => (p.loc, p.customSpriteId)), got.props.Select(p => (p.loc, p.customSpriteId)));
+        Assert.Equal(sent.props.Select(p => (p.type, p.loc, p.layerVal, p.addCollider, p.customSpriteId)),
+            got.props.Select(p => (p.type, p.loc, p.layerVal, p.addCollider, p.customSpriteId)));
         for (int i = 0; i < 50; i++)
             for (int j = 0; j < 50; j++)
                 Assert.Equal(TileName(server, i, j), TileName(client, i, j));
@@ -112,6 +115,8 @@ public class WorldTests : EngineTest
         string first = client.GetMapJSON();
         builder.LoadBiomeData(first);
         Assert.Equal(first, client.GetMapJSON());
+        EngineLoop.Frame();
+        Assert.Single(EngineLoop.Objects, o => o.name == "Custom(Clone)");
         Assert.Empty(EngineLoop.Exceptions);
     }
 
