@@ -427,13 +427,13 @@ public class TilePlacement : IBiome
         List<MapGrid> maps = new List<MapGrid>();
         for (int i = 0; i < _maps.Count; i++)
         {
-            int mapStartX = _maps[i].i * ForestSize;
-            int mapStartY = _maps[i].j * ForestSize;
-            int mapEndX = mapStartX + ForestSize;
-            int mapEndY = mapStartY + ForestSize;
+            int mapStartX = _maps[i].i * RealForestSize;
+            int mapStartY = _maps[i].j * RealForestSize;
+            int mapEndX = mapStartX + RealForestSize;
+            int mapEndY = mapStartY + RealForestSize;
 
-            // Any section whose bounds, widened by 2 tiles on every side, contain the position is
-            // generated; near a corner this yields up to four sections.
+            // Any section whose bounds in world units, widened by 2 on every side, contain the
+            // position is generated; near a corner this yields up to four sections.
             if (x >= mapStartX - 2 && x < mapEndX + 2 && y >= mapStartY - 2 && y < mapEndY + 2)
             {
                 maps.Add(_maps[i]);
@@ -447,7 +447,7 @@ public class TilePlacement : IBiome
         }
 
         List<MapGrid> generatedMaps = new List<MapGrid>();
-        // get all maps in generatedMaps
+        // get all maps in generatedMaps, as copies whose starts are set in world units below
         for (int i = 0; i < this.generatedMaps.Count; i++)
         {
             string mapId = this.generatedMaps[i];
@@ -455,7 +455,7 @@ public class TilePlacement : IBiome
             {
                 if (_maps[j].mapId == mapId)
                 {
-                    generatedMaps.Add(_maps[j]);
+                    generatedMaps.Add(new MapGrid { mapId = mapId, i = _maps[j].i, j = _maps[j].j });
                     break;
                 }
             }
@@ -463,8 +463,8 @@ public class TilePlacement : IBiome
 
         for (int i = 0; i < generatedMaps.Count; i++)
         {
-            generatedMaps[i].startX = generatedMaps[i].i * 8;
-            generatedMaps[i].startY = generatedMaps[i].j * 8;
+            generatedMaps[i].startX = generatedMaps[i].i * RealForestSize;
+            generatedMaps[i].startY = generatedMaps[i].j * RealForestSize;
         }
 
         // find map player is in

@@ -172,6 +172,17 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
+    public void MoveMapBuildsTheSectionsAtAFarPosition()
+    {
+        var t = World();
+        var built = Get<List<string>>(t, "generatedMaps");
+        t.MoveMap(4, -196); // world units: section 0,-25 spans y -200 to -192
+        Assert.Equal(new[] { "0,0", "0,-25" }, built);
+        t.MoveMap(4, -22); // 2 above the bottom of section 0,-3
+        Assert.Equal(new[] { "0,-3", "0,-4" }, built.Skip(2));
+    }
+
+    [Fact]
     public void EditsKeepTheSavedMapInStep()
     {
         var t = World();
