@@ -696,7 +696,7 @@ public class TilePlacement : IBiome
                 // spawn tile
                 TileBase t = getTile(tileId);
                 baseMap.SetTile(new Vector3Int(i + startX, j + startY, 0), t);
-                baseGrid[_id][i, j] = tileId;
+                baseGrid[_id][i, j] = tileId + 1;
                 if (tileId == data.forest.data.grassTileId) grassGrid[_id][i].Add(1);
                 else grassGrid[_id][i].Add(0);
                 if (tileId == data.forest.data.dirtTileId) dirtGrid[_id][i].Add(1);
@@ -845,6 +845,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x + 1][points[i].y] = 0;
                     dirtGrid[_id][points[i].x + 1][points[i].y] = 1;
+                    waterGrid[_id][points[i].x + 1][points[i].y] = 0;
                     baseGrid[_id][points[i].x + 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x + 1, startY + points[i].y, 0), top);
 
@@ -857,6 +858,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x - 1][points[i].y] = 0;
                     dirtGrid[_id][points[i].x - 1][points[i].y] = 1;
+                    waterGrid[_id][points[i].x - 1][points[i].y] = 0;
                     baseGrid[_id][points[i].x - 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x - 1, startY + points[i].y, 0), top);
 
@@ -869,6 +871,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x][points[i].y + 1] = 0;
                     dirtGrid[_id][points[i].x][points[i].y + 1] = 1;
+                    waterGrid[_id][points[i].x][points[i].y + 1] = 0;
                     baseGrid[_id][points[i].x, points[i].y + 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y + 1, 0), top);
 
@@ -881,6 +884,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x][points[i].y - 1] = 0;
                     dirtGrid[_id][points[i].x][points[i].y - 1] = 1;
+                    waterGrid[_id][points[i].x][points[i].y - 1] = 0;
 
                     baseGrid[_id][points[i].x, points[i].y - 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y - 1, 0), top);
@@ -1101,6 +1105,8 @@ public class TilePlacement : IBiome
 
     private List<Vector3Int> SpawnBushes(List<Vector3Int> props, List<Vector3Int> trees, int startX, int startY, string _id)
     {
+        // bushes grow next to trees, so a section without trees has none
+        if (trees.Count == 0) return props;
         for (int i = 0; i < data.forest.Size; i++)
         {
             for (int j = 0; j < data.forest.Size; j++)
@@ -1118,10 +1124,10 @@ public class TilePlacement : IBiome
                         closestTree = trees[k];
                     }
                 }
-                // Only cells closer than one tile to a tree qualify; a bush cluster grows by up to
+                // Only cells next to a tree qualify (within one tile); a bush cluster grows by up to
                 // 5 random steps from the start cell and is placed only if none of its cells
                 // already holds a prop.
-                if (Vector3Int.Distance(new Vector3Int(i, j, 0), closestTree) < 1f)
+                if (Vector3Int.Distance(new Vector3Int(i, j, 0), closestTree) <= 1f)
                 {
                     if (probability < data.forest.data.bushes_Probability)
                     {
@@ -1269,9 +1275,9 @@ public class TilePlacement : IBiome
             for (int j = 0; j < propsAroundTreesNew.Count; j++)
             {
                 Vector3Int center = centerOfEachTree[i];
-                Vector3Int center2 = centerOfEachTree[j];
-                // A group is dropped when its centre is within 2 tiles on both axes of a group at
-                // the same index among those kept.
+                Vector3Int center2 = centerOfEachTree[propsAroundTrees.IndexOf(propsAroundTreesNew[j])];
+                // A group is dropped when its centre is within 2 tiles on both axes of the centre
+                // of a group already kept.
                 if (Mathf.Abs(center.x - center2.x) < 3 && Mathf.Abs(center.y - center2.y) < 3)
                 {
                     okay = false;

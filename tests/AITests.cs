@@ -133,12 +133,12 @@ public class AITests : EngineTest
         Assert.All(trees, r => Assert.Same(after, r.sprite));
 
         var images = Find<TMP_Dropdown>("InputImages");
-        images.value = images.options.FindIndex(o => o.text == "Dead Tree 1");
-        List<SpriteRenderer> dead = Pooled("Dead Tree", "Dead Tree 1");
+        images.value = images.options.FindIndex(o => o.text == "Mashroom 1");
+        List<SpriteRenderer> dead = Pooled("Mashroom", "Mashroom 1");
         Generate(dead);
-        foreach (SpriteRenderer r in dead) Biome.RemoveProp("Dead Tree 1", r.transform.position.x, r.transform.position.y);
+        foreach (SpriteRenderer r in dead) Biome.RemoveProp("Mashroom 1", r.transform.position.x, r.transform.position.y);
         EngineLoop.Frame();
-        Assert.Empty(Pooled("Dead Tree", "Dead Tree 1"));
+        Assert.Empty(Pooled("Mashroom", "Mashroom 1"));
         Click("AIUndo");
         Assert.All(trees, r => Assert.Same(after, r.sprite));
         Click("AIUndo");

@@ -183,6 +183,25 @@ public class WorldTests : EngineTest
     }
 
     [Fact]
+    public void SectionsGrowBushesByTreesAndKeepPathsDry()
+    {
+        UnityEngine.Random.InitState(19);
+        var t = World();
+        int[,] g = t.SaveBiome().tileGrid;
+        var water = Layer(t, "water");
+        Assert.All(Enumerable.Range(0, 2500), c => Assert.False(g[c / 50, c % 50] == 2 && water[c / 50][c % 50] == 1));
+        // no lakes and no props around trees: only bushes grown next to trees remain
+        ForestData d = t.getForest.data;
+        d.lakesProbability = d.propsAroundTrees_Probability = 0;
+        t.MoveMap(7, 4);
+        Assert.Contains(Get<List<PropData>>(t, "props", "1,0"), p => p.type.StartsWith("Bush"));
+        d.generalProp_Probability = 0;
+        t.MoveMap(4, 7);
+        Assert.DoesNotContain(Get<List<PropData>>(t, "props", "0,1"), p => p.type.StartsWith("Tree"));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
     public void EditsKeepTheSavedMapInStep()
     {
         var t = World();
