@@ -183,7 +183,12 @@ public class TilePlacement : IBiome
         }
 
         // The saved prop list is rebuilt from what actually gets spawned, so a second save
-        // reflects the positions after loading.
+        // reflects the positions after loading. The pools' reset hid their own objects; a tracked
+        // object still shown came from no pool, so it goes before it is spawned again.
+        for (int i = 0; i < objects[key].Count; i++)
+        {
+            if (objects[key][i] && objects[key][i].activeSelf) UnityEngine.Object.Destroy(objects[key][i]);
+        }
         props[key].Clear();
         objects[key].Clear();
 
@@ -199,6 +204,8 @@ public class TilePlacement : IBiome
                 {
                     loc = (obj.transform.position.x, obj.transform.position.y, 0f),
                     type = obj.GetCleanName(),
+                    layerVal = data.props[i].layerVal,
+                    addCollider = data.props[i].addCollider,
                     customSpriteId = data.props[i].customSpriteId
                 });
                 objects[key].Add(obj);
@@ -247,6 +254,8 @@ public class TilePlacement : IBiome
             {
                 loc = (pObj.obj.transform.position.x, pObj.obj.transform.position.y, 0f),
                 type = pObj.obj.GetCleanName(),
+                layerVal = data.props[i].layerVal,
+                addCollider = data.props[i].addCollider,
                 customSpriteId = data.props[i].customSpriteId
             });
             objects[key].Add(pObj.obj);
@@ -304,18 +313,20 @@ public class TilePlacement : IBiome
 
     /// <summary>
     /// Checks run in order and the first match wins, so the more specific words come first:
-    /// "tallGrass" must reach the tall grass pool before "grass" matches, and "bigRock" must reach
-    /// the big rock pool before "rock" matches. Only the part of the type before the first space is
-    /// passed in.
+    /// "tallGrass" and "grassRock" must reach their pools before "grass" matches, and "bigRock" and
+    /// "dirtRock" must reach theirs before "rock" matches. Only the part of the type before the
+    /// first space is passed in.
     /// </summary>
     private ObjectPool getPoolOfType(string type)
     {
         type = type.ToLower().Trim();
 
         if (type.Contains("tall")) return tallGrassPool;
+        else if (type.Contains("grassrock")) return grassRockPool;
         else if (type.Contains("grass")) return grassPool;
         else if (type.Contains("tree")) return treePool;
         else if (type.Contains("big")) return bigRocksPool;
+        else if (type.Contains("dirtrock")) return dirtRockPool;
         else if (type.Contains("rock")) return rockPool;
         else if (type.Contains("dead")) return deadTreePool;
         else if (type.Contains("mashroom")) return mashroomPool;
@@ -416,13 +427,13 @@ public class TilePlacement : IBiome
         List<MapGrid> maps = new List<MapGrid>();
         for (int i = 0; i < _maps.Count; i++)
         {
-            int mapStartX = _maps[i].i * ForestSize;
-            int mapStartY = _maps[i].j * ForestSize;
-            int mapEndX = mapStartX + ForestSize;
-            int mapEndY = mapStartY + ForestSize;
+            int mapStartX = _maps[i].i * RealForestSize;
+            int mapStartY = _maps[i].j * RealForestSize;
+            int mapEndX = mapStartX + RealForestSize;
+            int mapEndY = mapStartY + RealForestSize;
 
-            // Any section whose bounds, widened by 2 tiles on every side, contain the position is
-            // generated; near a corner this yields up to four sections.
+            // Any section whose bounds in world units, widened by 2 on every side, contain the
+            // position is generated; near a corner this yields up to four sections.
             if (x >= mapStartX - 2 && x < mapEndX + 2 && y >= mapStartY - 2 && y < mapEndY + 2)
             {
                 maps.Add(_maps[i]);
@@ -436,7 +447,7 @@ public class TilePlacement : IBiome
         }
 
         List<MapGrid> generatedMaps = new List<MapGrid>();
-        // get all maps in generatedMaps
+        // get all maps in generatedMaps, as copies whose starts are set in world units below
         for (int i = 0; i < this.generatedMaps.Count; i++)
         {
             string mapId = this.generatedMaps[i];
@@ -444,7 +455,7 @@ public class TilePlacement : IBiome
             {
                 if (_maps[j].mapId == mapId)
                 {
-                    generatedMaps.Add(_maps[j]);
+                    generatedMaps.Add(new MapGrid { mapId = mapId, i = _maps[j].i, j = _maps[j].j });
                     break;
                 }
             }
@@ -452,8 +463,8 @@ public class TilePlacement : IBiome
 
         for (int i = 0; i < generatedMaps.Count; i++)
         {
-            generatedMaps[i].startX = generatedMaps[i].i * 8;
-            generatedMaps[i].startY = generatedMaps[i].j * 8;
+            generatedMaps[i].startX = generatedMaps[i].i * RealForestSize;
+            generatedMaps[i].startY = generatedMaps[i].j * RealForestSize;
         }
 
         // find map player is in
@@ -685,7 +696,7 @@ public class TilePlacement : IBiome
                 // spawn tile
                 TileBase t = getTile(tileId);
                 baseMap.SetTile(new Vector3Int(i + startX, j + startY, 0), t);
-                baseGrid[_id][i, j] = tileId;
+                baseGrid[_id][i, j] = tileId + 1;
                 if (tileId == data.forest.data.grassTileId) grassGrid[_id][i].Add(1);
                 else grassGrid[_id][i].Add(0);
                 if (tileId == data.forest.data.dirtTileId) dirtGrid[_id][i].Add(1);
@@ -834,6 +845,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x + 1][points[i].y] = 0;
                     dirtGrid[_id][points[i].x + 1][points[i].y] = 1;
+                    waterGrid[_id][points[i].x + 1][points[i].y] = 0;
                     baseGrid[_id][points[i].x + 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x + 1, startY + points[i].y, 0), top);
 
@@ -846,6 +858,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x - 1][points[i].y] = 0;
                     dirtGrid[_id][points[i].x - 1][points[i].y] = 1;
+                    waterGrid[_id][points[i].x - 1][points[i].y] = 0;
                     baseGrid[_id][points[i].x - 1, points[i].y] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x - 1, startY + points[i].y, 0), top);
 
@@ -858,6 +871,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x][points[i].y + 1] = 0;
                     dirtGrid[_id][points[i].x][points[i].y + 1] = 1;
+                    waterGrid[_id][points[i].x][points[i].y + 1] = 0;
                     baseGrid[_id][points[i].x, points[i].y + 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y + 1, 0), top);
 
@@ -870,6 +884,7 @@ public class TilePlacement : IBiome
                 {
                     grassGrid[_id][points[i].x][points[i].y - 1] = 0;
                     dirtGrid[_id][points[i].x][points[i].y - 1] = 1;
+                    waterGrid[_id][points[i].x][points[i].y - 1] = 0;
 
                     baseGrid[_id][points[i].x, points[i].y - 1] = 2;
                     baseMap.SetTile(new Vector3Int(startX + points[i].x, startY + points[i].y - 1, 0), top);
@@ -1090,6 +1105,8 @@ public class TilePlacement : IBiome
 
     private List<Vector3Int> SpawnBushes(List<Vector3Int> props, List<Vector3Int> trees, int startX, int startY, string _id)
     {
+        // bushes grow next to trees, so a section without trees has none
+        if (trees.Count == 0) return props;
         for (int i = 0; i < data.forest.Size; i++)
         {
             for (int j = 0; j < data.forest.Size; j++)
@@ -1107,10 +1124,10 @@ public class TilePlacement : IBiome
                         closestTree = trees[k];
                     }
                 }
-                // Only cells closer than one tile to a tree qualify; a bush cluster grows by up to
+                // Only cells next to a tree qualify (within one tile); a bush cluster grows by up to
                 // 5 random steps from the start cell and is placed only if none of its cells
                 // already holds a prop.
-                if (Vector3Int.Distance(new Vector3Int(i, j, 0), closestTree) < 1f)
+                if (Vector3Int.Distance(new Vector3Int(i, j, 0), closestTree) <= 1f)
                 {
                     if (probability < data.forest.data.bushes_Probability)
                     {
@@ -1258,9 +1275,9 @@ public class TilePlacement : IBiome
             for (int j = 0; j < propsAroundTreesNew.Count; j++)
             {
                 Vector3Int center = centerOfEachTree[i];
-                Vector3Int center2 = centerOfEachTree[j];
-                // A group is dropped when its centre is within 2 tiles on both axes of a group at
-                // the same index among those kept.
+                Vector3Int center2 = centerOfEachTree[propsAroundTrees.IndexOf(propsAroundTreesNew[j])];
+                // A group is dropped when its centre is within 2 tiles on both axes of the centre
+                // of a group already kept.
                 if (Mathf.Abs(center.x - center2.x) < 3 && Mathf.Abs(center.y - center2.y) < 3)
                 {
                     okay = false;

@@ -90,7 +90,9 @@ public class WorldTests : EngineTest
         AIDB.getInstance.SaveSprite("ann", Png(24, 20), 1, 24, 20, s => id = s.id);
         Until(() => id != null);
         server.SetProp("Custom(Clone)", 1.5f, 2.5f, 7, false, id);
+        server.SetProp("GrassRock 1(Clone)", 2.5f, 3.5f, 9, true, "");
         BiomeData sent = server.SaveBiome();
+        Assert.Contains(sent.props, p => p.type == "DirtRock 1");
 
         var builder = new GameObject("ClientWorld").AddComponent<WorldBuilder>();
         builder.LoadBiomeData(server.GetMapJSON());
@@ -98,7 +100,8 @@ public class WorldTests : EngineTest
         BiomeData got = client.SaveBiome();
         Assert.Equal(sent.tileGrid, got.tileGrid);
         Assert.Equal(sent.colliderGrid, got.colliderGrid);
-        Assert.Equal(sent.props.Select(p => (p.loc, p.customSpriteId)), got.props.Select(p => (p.loc, p.customSpriteId)));
+        Assert.Equal(sent.props.Select(p => (p.type, p.loc, p.layerVal, p.addCollider, p.customSpriteId)),
+            got.props.Select(p => (p.type, p.loc, p.layerVal, p.addCollider, p.customSpriteId)));
         for (int i = 0; i < 50; i++)
             for (int j = 0; j < 50; j++)
                 Assert.Equal(TileName(server, i, j), TileName(client, i, j));
@@ -112,6 +115,8 @@ public class WorldTests : EngineTest
         string first = client.GetMapJSON();
         builder.LoadBiomeData(first);
         Assert.Equal(first, client.GetMapJSON());
+        EngineLoop.Frame();
+        Assert.Single(EngineLoop.Objects, o => o.name == "Custom(Clone)");
         Assert.Empty(EngineLoop.Exceptions);
     }
 
@@ -163,6 +168,36 @@ public class WorldTests : EngineTest
         Assert.Equal(5, built.Count);
         Assert.All(new[] { (75, 25), (25, 75), (-25, 25), (25, -25) }, c => Assert.NotNull(TileName(t, c.Item1, c.Item2)));
         Assert.Null(TileName(t, 75, 75));
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void MoveMapBuildsTheSectionsAtAFarPosition()
+    {
+        var t = World();
+        var built = Get<List<string>>(t, "generatedMaps");
+        t.MoveMap(4, -196); // world units: section 0,-25 spans y -200 to -192
+        Assert.Equal(new[] { "0,0", "0,-25" }, built);
+        t.MoveMap(4, -22); // 2 above the bottom of section 0,-3
+        Assert.Equal(new[] { "0,-3", "0,-4" }, built.Skip(2));
+    }
+
+    [Fact]
+    public void SectionsGrowBushesByTreesAndKeepPathsDry()
+    {
+        UnityEngine.Random.InitState(19);
+        var t = World();
+        int[,] g = t.SaveBiome().tileGrid;
+        var water = Layer(t, "water");
+        Assert.All(Enumerable.Range(0, 2500), c => Assert.False(g[c / 50, c % 50] == 2 && water[c / 50][c % 50] == 1));
+        // no lakes and no props around trees: only bushes grown next to trees remain
+        ForestData d = t.getForest.data;
+        d.lakesProbability = d.propsAroundTrees_Probability = 0;
+        t.MoveMap(7, 4);
+        Assert.Contains(Get<List<PropData>>(t, "props", "1,0"), p => p.type.StartsWith("Bush"));
+        d.generalProp_Probability = 0;
+        t.MoveMap(4, 7);
+        Assert.DoesNotContain(Get<List<PropData>>(t, "props", "0,1"), p => p.type.StartsWith("Tree"));
         Assert.Empty(EngineLoop.Exceptions);
     }
 
