@@ -191,9 +191,9 @@ public class AITests : EngineTest
 
         var images = Find<TMP_Dropdown>("InputImages");
         images.value = images.options.FindIndex(o => o.text == "Mashroom 1");
-        List<SpriteRenderer> dead = Pooled("Mashroom", "Mashroom 1");
-        Generate(dead);
-        foreach (SpriteRenderer r in dead) Biome.RemoveProp("Mashroom 1", r.transform.position.x, r.transform.position.y);
+        List<SpriteRenderer> mushrooms = Pooled("Mashroom", "Mashroom 1");
+        Generate(mushrooms);
+        foreach (SpriteRenderer r in mushrooms) Biome.RemoveProp("Mashroom 1", r.transform.position.x, r.transform.position.y);
         EngineLoop.Frame();
         Assert.Empty(Pooled("Mashroom", "Mashroom 1"));
         Click("AIUndo");
