@@ -110,8 +110,8 @@ public class MouseEditor : MonoBehaviour
         {
             if (tempPlacer)
                 Destroy(tempPlacer);
-            if (wasEditMode && tilemap.GetTile(previousTileCoordinate) == hilightTile)
-                tilemap.SetTile(previousTileCoordinate, prevTile);
+            if (wasEditMode)
+                RestoreHilightedTile();
             wasEditMode = false;
             return;
         }
@@ -227,8 +227,8 @@ public class MouseEditor : MonoBehaviour
         }
 
         //if we're leaving tile placement, put the actual tile for that position back from the hilight tile
-        if (prevLayer == LayerEditing.Tile && currentLayer != LayerEditing.Tile && tilemap.GetTile(previousTileCoordinate) == hilightTile)
-            tilemap.SetTile(previousTileCoordinate, prevTile);
+        if (prevLayer == LayerEditing.Tile && currentLayer != LayerEditing.Tile)
+            RestoreHilightedTile();
 
         // The preview exists only for prop layers with the stamp tool, and it is created only when
         // none is present yet.
@@ -308,10 +308,8 @@ public class MouseEditor : MonoBehaviour
             if (coordinates != previousTileCoordinate)
             {
                 // Restores the old cell before reading the new one; if the order were reversed,
-                // the hilight tile would be saved as the real tile. A cell that does not show the
-                // hilight (none shown yet) is left as it is.
-                if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
-                    tilemap.SetTile(previousTileCoordinate, prevTile);
+                // the hilight tile would be saved as the real tile.
+                RestoreHilightedTile();
                 prevTile = tilemap.GetTile(coordinates);
                 previousTileCoordinate = coordinates;
                 tilemap.SetTile(coordinates, hilightTile);
@@ -322,8 +320,7 @@ public class MouseEditor : MonoBehaviour
             {
                 // Over UI the real tile is shown and the click is ignored; the cell stays the
                 // same, so the hilight comes back only after the cursor moves to another cell.
-                if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
-                    tilemap.SetTile(previousTileCoordinate, prevTile);
+                RestoreHilightedTile();
                 return;
             }
 
@@ -354,6 +351,16 @@ public class MouseEditor : MonoBehaviour
     }
 
     /// <summary>
+    /// Puts the real tile back where the hilight shows; a cell without it (none shown yet) is left
+    /// as it is.
+    /// </summary>
+    private void RestoreHilightedTile()
+    {
+        if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
+            tilemap.SetTile(previousTileCoordinate, prevTile);
+    }
+
+    /// <summary>
     /// Works on the sprite the Raycaster hit last; erasing needs that renderer, and placing uses
     /// the preview's current position.
     /// </summary>
@@ -379,8 +386,7 @@ public class MouseEditor : MonoBehaviour
                 bool hovering = EventSystem.current.IsPointerOverGameObject();
                 if (hovering)
                 {
-                    if (tilemap.GetTile(previousTileCoordinate) == hilightTile)
-                        tilemap.SetTile(previousTileCoordinate, prevTile);
+                    RestoreHilightedTile();
                     return;
                 }
 
