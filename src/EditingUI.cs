@@ -357,7 +357,7 @@ public class EditingUI : MonoBehaviour
                         // Skips a fixed 22-character prefix ahead of the base64 payload. Input
                         // shorter than that throws here, and input that is not valid base64 throws
                         // in FromBase64String.
-                        temp = temp.Substring(22);
+                        temp = temp.Substring(ConstantVars.B64_COUNT);
                         byte[] readBytes = System.Convert.FromBase64String(temp);
                         // The size given here is a starting value; LoadImage resizes the texture
                         // to match the decoded image.

@@ -199,7 +199,7 @@ public class MouseEditor : MonoBehaviour
 
             //update sorting layer if it's a forest scene
             if (WorldBuilder.getInstance.currentBiome != null)
-                tempPlacerRend.sortingOrder = (WorldBuilder.getInstance.currentBiome.maxY - Mathf.FloorToInt(tempPlacer.transform.position.y / 0.16f) + 1) < 3 ? 3 : (WorldBuilder.getInstance.currentBiome.maxY - Mathf.FloorToInt(tempPlacer.transform.position.y / 0.16f) + 1);
+                tempPlacerRend.sortingOrder = (WorldBuilder.getInstance.currentBiome.maxY - Mathf.FloorToInt(tempPlacer.transform.position.y / ConstantVars.TILE_SIZE) + 1) < 3 ? 3 : (WorldBuilder.getInstance.currentBiome.maxY - Mathf.FloorToInt(tempPlacer.transform.position.y / ConstantVars.TILE_SIZE) + 1);
 
         }
     }

@@ -197,7 +197,7 @@ public class SyncEditing : NetworkBehaviour
 
             TilePlacement tilePlacement = (TilePlacement)WorldBuilder.getInstance.currentBiome;
 
-            spawnObj.GetComponent<SpriteRenderer>().sortingOrder = isNotOrg ? 1 : (tilePlacement.maxY - (Mathf.FloorToInt(y / 0.16f)) + 1 < 3 ? 3 : tilePlacement.maxY - (Mathf.FloorToInt(y / 0.16f)) + 1);
+            spawnObj.GetComponent<SpriteRenderer>().sortingOrder = isNotOrg ? 1 : (tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1 < 3 ? 3 : tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1);
 
             //Save to DB
             int so = spawnObj.GetComponent<SpriteRenderer>().sortingOrder;

@@ -226,7 +226,7 @@ public class TilePlacement : IBiome
                             string content = spriteData.data;
                             // Drops a fixed 22-character header ahead of the Base64 payload;
                             // FromBase64String throws if the rest is not valid Base64.
-                            content = content.Substring(22);
+                            content = content.Substring(ConstantVars.B64_COUNT);
                             byte[] bytes = Convert.FromBase64String(content);
                             Texture2D tex = new Texture2D(spriteData.width, spriteData.height);
                             tex.LoadImage(bytes);
@@ -273,7 +273,7 @@ public class TilePlacement : IBiome
                         string content = spriteData.data;
                         // Same fixed 22-character header strip as for custom prefabs before
                         // decoding.
-                        content = content.Substring(22);
+                        content = content.Substring(ConstantVars.B64_COUNT);
                         byte[] bytes = Convert.FromBase64String(content);
                         // The texture is sized from the pooled sprite's current texture; LoadImage
                         // then resizes it to the decoded image.
