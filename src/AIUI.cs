@@ -416,7 +416,7 @@ public class AIUI : MonoBehaviour
 
             //do an action and set the back and forth
             // The target taken when generate was pressed, since back or the dropdown clears it.
-            spriteName = StringExtentions.GetCleanName(spriteName);
+            spriteName = spriteName.GetCleanName();
 
             string cleanActionName = spriteName;
             spriteName = Regex.Replace(spriteName, @"\d", string.Empty).Trim();
@@ -467,14 +467,14 @@ public class AIUI : MonoBehaviour
         List<AIData> data = new List<AIData>();
 
         //name for the input image
-        string objName = GameObjectExtensions.GetCleanName(rends[0].gameObject);
+        string objName = rends[0].gameObject.GetCleanName();
 
         TilePlacement tilePlacement = (TilePlacement)WorldBuilder.getInstance.currentBiome;
         // set the tiles clientside here
         for (int i = 0; i < rends.Count; i++)
         {
             rends[i].sprite = sprite;
-            tilePlacement.SetCustomSpriteId(GameObjectExtensions.GetCleanName(rends[i].gameObject), rends[i].transform.position.x, rends[i].transform.position.y, spriteId.id);
+            tilePlacement.SetCustomSpriteId(rends[i].gameObject.GetCleanName(), rends[i].transform.position.x, rends[i].transform.position.y, spriteId.id);
 
             data.Add(new AIData(rends[i].transform.position.x, rends[i].transform.position.y));
         }

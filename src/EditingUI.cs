@@ -363,7 +363,7 @@ public class EditingUI : MonoBehaviour
                         // to match the decoded image.
                         Texture2D texture = new Texture2D(data.width, data.height);
 
-                        ImageConversion.LoadImage(texture, readBytes);
+                        texture.LoadImage(readBytes);
 
                         GameObject newObj = Instantiate(editItemPrefab, editItemLocationProps);
                         EditItemObject item = newObj.GetComponent<EditItemObject>();
