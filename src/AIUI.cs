@@ -177,25 +177,6 @@ public class AIUI : MonoBehaviour
         //load all images
         PipelineRequester.LoadImageCallback callback = delegate (TextureObject[] textures, string[] b64Strings) {
             _generating = false;
-            
-            (string[], string, float[], float[], string[]) allInputInfo = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(iio.Type);
-            // Falls back to entry 0 when the name is not listed for this type.
-            int index = 0;
-            for (int i = 0; i < allInputInfo.Item5.Length; i++)
-            {
-                if(allInputInfo.Item5[i] == iio.Name) {
-                    index = i;
-                    break;
-                }
-            }
-            
-            (string, char, float, float) propData = (allInputInfo.Item1[index], allInputInfo.Item2[index], allInputInfo.Item3[index], allInputInfo.Item4[index]);
-            
-            //now the normal
-            ValueTuple<int, int>[] spriteSizes = new ValueTuple<int, int>[]
-            {
-                new ValueTuple<int, int>((int)propData.Item3, (int)propData.Item4)
-            };
 
             // One of the returned variants is picked at random; its base64 string at the same
             // index is what gets saved.
@@ -228,6 +209,7 @@ public class AIUI : MonoBehaviour
         };
 
         (string[], string, float[], float[], string[]) inputInfo = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(iio.Type);
+        // Falls back to entry 0 when the name is not listed for this type.
         int selectionIndex = 0;
         for (int i = 0; i < inputInfo.Item5.Length; i++)
         {
@@ -238,10 +220,7 @@ public class AIUI : MonoBehaviour
         }
         (string, char, float, float) propData2 = (inputInfo.Item1[selectionIndex], inputInfo.Item2[selectionIndex], inputInfo.Item3[selectionIndex], inputInfo.Item4[selectionIndex]);
 
-        ValueTuple<int, int>[] spriteSizes2 = new ValueTuple<int, int>[]
-        {
-            new ValueTuple<int, int>((int)propData2.Item3, (int)propData2.Item4)
-        };
+        (int, int)[] spriteSizes2 = { ((int)propData2.Item3, (int)propData2.Item4) };
 
         //get output sprite from the name
         PipelineRequester.getInstance.LoadImage(iio.Name, iio.URL, 
@@ -401,15 +380,6 @@ public class AIUI : MonoBehaviour
         string type = obj.tag;
 
         PipelineRequester.LoadImageCallback callback = delegate (TextureObject[] textures, string[] b64Strings) {
-            (string[], string, float[], float[], string[]) allInputInfo = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(type);
-            
-            //now the normal
-            (string, char, float, float) propData = (allInputInfo.Item1[0], allInputInfo.Item2[0], allInputInfo.Item3[0], allInputInfo.Item4[0]);
-            ValueTuple<int, int>[] spriteSizes = new ValueTuple<int, int>[]
-            {
-                new ValueTuple<int, int>((int)propData.Item3, (int)propData.Item4)
-            };
-
             int selectedIndex = UnityEngine.Random.Range(0, textures.Length);
             Texture2D tex2d = textures[selectedIndex].texture;
             Sprite sprite = Sprite.Create(tex2d, new Rect(0.0f, 0.0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
@@ -429,7 +399,6 @@ public class AIUI : MonoBehaviour
             outputImage.sprite = sprite;
 
             // save in database
-            TilePlacement tilePlacement = (TilePlacement)WorldBuilder.getInstance.currentBiome;
             AIDB.getInstance.SaveSprite("1234", b64Strings[selectedIndex], 1, sprite.texture.width, sprite.texture.height, (SpriteId spriteId) => {
                 DoHandleGeneration(new List<SpriteRenderer>(){rend}, spriteId, sprite);
             });
@@ -438,10 +407,7 @@ public class AIUI : MonoBehaviour
         (string[], string, float[], float[], string[]) allInputInfo = PipelineRequester.getInstance.pipelineInfoData.getAllInputImages(type);
         //now the normal
         (string, char, float, float) propData = (allInputInfo.Item1[0], allInputInfo.Item2[0], allInputInfo.Item3[0], allInputInfo.Item4[0]);
-        ValueTuple<int, int>[] spriteSizes = new ValueTuple<int, int>[]
-        {
-            new ValueTuple<int, int>((int)propData.Item3, (int)propData.Item4)
-        };
+        (int, int)[] spriteSizes = { ((int)propData.Item3, (int)propData.Item4) };
 
         //get output sprite from the name
         PipelineRequester.getInstance.LoadImage(_spriteName, propData.Item1, 

@@ -13,7 +13,7 @@ public class HealthBar : MonoBehaviour
 
         if (slider != null)
         {
-            float fillValue = (float)cHealth / mHealth;
+            float fillValue = cHealth / mHealth;
             fillValue = Mathf.Clamp(fillValue, 0f, 1f);
 
             slider.value = fillValue;

@@ -74,8 +74,6 @@ public class ObjectPool
                    (spriteId) => {
                        for (int i = 0; i < pooledObjects.Count; i++)
                        {
-                           GameObject poolObject = pooledObjects[i].obj;
-
                            // for testing
                            if (!pooledObjects[i].rend)
                                pooledObjects[i].rend = pooledObjects[i].obj.GetComponentInChildren<SpriteRenderer>();
@@ -86,8 +84,7 @@ public class ObjectPool
                            pooledObjects[i].rend.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), pivot);
 
                            // custom biome's tile placement requirement
-                           var index = i;
-                           (WorldBuilder.getInstance.currentBiome as TilePlacement).SetCustomSpriteId(pooledObjects[index].obj.name.Replace("(Clone)", "").Trim(), pooledObjects[index].obj.transform.position.x, pooledObjects[index].obj.transform.position.y, spriteId.id);
+                           (WorldBuilder.getInstance.currentBiome as TilePlacement).SetCustomSpriteId(pooledObjects[i].obj.name.Replace("(Clone)", "").Trim(), pooledObjects[i].obj.transform.position.x, pooledObjects[i].obj.transform.position.y, spriteId.id);
                        }
                    }); // Callback
             }
@@ -123,8 +120,7 @@ public class ObjectPool
                              });
 
                              // custom biome's tile placement requirement
-                             var index = i;
-                             (WorldBuilder.getInstance.currentBiome as TilePlacement).SetCustomSpriteId(pooledObjects[index].obj.name.Replace("(Clone)", "").Trim(), pooledObjects[index].obj.transform.position.x, pooledObjects[index].obj.transform.position.y, spriteId.id);
+                             (WorldBuilder.getInstance.currentBiome as TilePlacement).SetCustomSpriteId(pooledObjects[i].obj.name.Replace("(Clone)", "").Trim(), pooledObjects[i].obj.transform.position.x, pooledObjects[i].obj.transform.position.y, spriteId.id);
                          }
                      }); // Callback
             }

@@ -230,7 +230,7 @@ public class TilePlacement : IBiome
                             byte[] bytes = Convert.FromBase64String(content);
                             Texture2D tex = new Texture2D(spriteData.width, spriteData.height);
                             tex.LoadImage(bytes);
-                            rend.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f)); ;
+                            rend.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                         }
                     });
 
@@ -279,7 +279,7 @@ public class TilePlacement : IBiome
                         // then resizes it to the decoded image.
                         Texture2D tex = new Texture2D(pObj.rend.sprite.texture.width, pObj.rend.sprite.texture.height);
                         tex.LoadImage(bytes);
-                        pObj.rend.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f)); ;
+                        pObj.rend.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                     }
                 });
 
