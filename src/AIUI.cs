@@ -218,13 +218,13 @@ public class AIUI : MonoBehaviour
                 break;
             }
         }
-        (string, char, float, float) propData2 = (inputInfo.Item1[selectionIndex], inputInfo.Item2[selectionIndex], inputInfo.Item3[selectionIndex], inputInfo.Item4[selectionIndex]);
+        (string, char, float, float) propData = (inputInfo.Item1[selectionIndex], inputInfo.Item2[selectionIndex], inputInfo.Item3[selectionIndex], inputInfo.Item4[selectionIndex]);
 
-        (int, int)[] spriteSizes2 = { ((int)propData2.Item3, (int)propData2.Item4) };
+        (int, int)[] spriteSizes = { ((int)propData.Item3, (int)propData.Item4) };
 
         //get output sprite from the name
         PipelineRequester.getInstance.LoadImage(iio.Name, iio.URL, 
-                                                spriteSizes2, 
+                                                spriteSizes, 
                                                 promptInput.text, 
                                                 callback,
                                                 iio.Type,

@@ -250,8 +250,8 @@ public class EditingUI : MonoBehaviour
     }
     public void ChangeEditingLayerDropdown(int value)
     {
-        string value2 = dropdown.options[value].text;
-        ChangeEditingLayer(value2);
+        string layerName = dropdown.options[value].text;
+        ChangeEditingLayer(layerName);
     }
     private void ChangeEditingLayer(string layerName)
     {

@@ -16,7 +16,7 @@ public class GameManager : NetworkManager
     public static GameManager getInstance;
     ushort port = 8080;
 
-    string local_server__url = "ws://127.0.0.1";
+    string local_server_url = "ws://127.0.0.1";
     string server_url = "wss://multiplayer.game.example/";
 
     bool testLocal = false;
@@ -65,7 +65,7 @@ public class GameManager : NetworkManager
         if (ArgumentReader.getInstance)
             port = ArgumentReader.getInstance.port;
 
-        local_server__url += $":{port.ToString()}/";
+        local_server_url += $":{port.ToString()}/";
 
         // if not headless, show browser the UI
         if(!IsHeadless && !testAsHost && IsGameServer && useUI && ui)
@@ -112,7 +112,7 @@ public class GameManager : NetworkManager
         }
         else
         {
-            StartClient(new Uri(testLocal ? local_server__url : server_url));
+            StartClient(new Uri(testLocal ? local_server_url : server_url));
         }
     }
 
@@ -208,7 +208,7 @@ public class GameManager : NetworkManager
         Debug.Log("Connected to server: " + NetworkClient.isConnected);
         NetworkClient.RegisterHandler<ChatMessage>(ChatManager.Instance.SetChatMessage);
         NetworkClient.RegisterHandler<TalkMessage>(VoiceManager.Instance.SetTalkMessage);
-        NetworkClient.RegisterHandler<MapMessage>(OnMappArr);
+        NetworkClient.RegisterHandler<MapMessage>(OnMapArr);
 
         PlayFabClientAPI.GetAccountInfo(new GetAccountInfoRequest(), result =>
         {
@@ -240,7 +240,7 @@ public class GameManager : NetworkManager
         }
     }
 
-    private void OnMappArr(MapMessage msg)
+    private void OnMapArr(MapMessage msg)
     {
         string json = Utils.Unzip(msg.mapArr);
 

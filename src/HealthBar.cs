@@ -6,14 +6,14 @@ public class HealthBar : MonoBehaviour
     [SerializeField] private Slider slider;
     [SerializeField] private Text health;
 
-    public void UpdateHealth(float cHealth, float mHealth)
+    public void UpdateHealth(float currentHealth, float maxHealth)
     {
         if (health != null)
-            health.text = cHealth.ToString("F0") + "/" + mHealth.ToString("F0");
+            health.text = currentHealth.ToString("F0") + "/" + maxHealth.ToString("F0");
 
         if (slider != null)
         {
-            float fillValue = cHealth / mHealth;
+            float fillValue = currentHealth / maxHealth;
             fillValue = Mathf.Clamp(fillValue, 0f, 1f);
 
             slider.value = fillValue;

@@ -21,9 +21,9 @@ public class SyncEditing : NetworkBehaviour
             CmdDeleteTile(x, y);
     }
 
-    public void SpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    public void SpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-            CmdSpawnProp(_i, _j, x, y, spriteId, addCollider);
+            CmdSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
     }
 
     public void DeleteProp(string name, float x, float y)
@@ -60,13 +60,13 @@ public class SyncEditing : NetworkBehaviour
     }
 
     [Command]
-    void CmdSpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    void CmdSpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        RpcSpawnProp(_i, _j, x, y, spriteId, addCollider);
+        RpcSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
         if (!NetworkClient.active)
         {
             //Server only
-            HandleSpawnProp(_i, _j, x, y, spriteId, addCollider);
+            HandleSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
         }
     }
 
@@ -107,9 +107,9 @@ public class SyncEditing : NetworkBehaviour
     }
 
     [ClientRpc]
-    void RpcSpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    void RpcSpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        HandleSpawnProp(_i, _j, x, y, spriteId, addCollider);
+        HandleSpawnProp(poolIndex, objectIndex, x, y, spriteId, addCollider);
     }
 
     [ClientRpc]
@@ -150,9 +150,9 @@ public class SyncEditing : NetworkBehaviour
         }
     }
 
-    void HandleSpawnProp(int _i, int _j, float x, float y, string spriteId, bool addCollider)
+    void HandleSpawnProp(int poolIndex, int objectIndex, float x, float y, string spriteId, bool addCollider)
     {
-        ObjPoolData.ObjectToPool obj = PipelineRequester.getInstance.GetSelectedObject(_i, _j);
+        ObjPoolData.ObjectToPool obj = PipelineRequester.getInstance.GetSelectedObject(poolIndex, objectIndex);
 
         GameObject spawnObj = Instantiate(obj.obj);
         spawnObj.transform.position = new Vector3(x, y, 0.0f);
@@ -189,19 +189,19 @@ public class SyncEditing : NetworkBehaviour
         {
 
             //Sorting order things.
-            bool isNotOrg = spawnObj.tag == "flower";
-            isNotOrg = isNotOrg ? isNotOrg : spawnObj.tag == "grass";
-            isNotOrg = isNotOrg ? isNotOrg : spawnObj.tag == "mashroom";
-            isNotOrg = isNotOrg ? isNotOrg : spawnObj.tag == "rock";
-            isNotOrg = isNotOrg ? isNotOrg : spawnObj.tag == "lilies";
+            bool lowerLayer = spawnObj.tag == "flower";
+            lowerLayer = lowerLayer ? lowerLayer : spawnObj.tag == "grass";
+            lowerLayer = lowerLayer ? lowerLayer : spawnObj.tag == "mashroom";
+            lowerLayer = lowerLayer ? lowerLayer : spawnObj.tag == "rock";
+            lowerLayer = lowerLayer ? lowerLayer : spawnObj.tag == "lilies";
 
             TilePlacement tilePlacement = (TilePlacement)WorldBuilder.getInstance.currentBiome;
 
-            spawnObj.GetComponent<SpriteRenderer>().sortingOrder = isNotOrg ? 1 : (tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1 < 3 ? 3 : tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1);
+            spawnObj.GetComponent<SpriteRenderer>().sortingOrder = lowerLayer ? 1 : (tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1 < 3 ? 3 : tilePlacement.maxY - (Mathf.FloorToInt(y / ConstantVars.TILE_SIZE)) + 1);
 
             //Save to DB
-            int so = spawnObj.GetComponent<SpriteRenderer>().sortingOrder;
-            tilePlacement.SetProp(spawnObj.name, spawnObj.transform.position.x, spawnObj.transform.position.y, so, addCollider, spriteId);
+            int sortingOrder = spawnObj.GetComponent<SpriteRenderer>().sortingOrder;
+            tilePlacement.SetProp(spawnObj.name, spawnObj.transform.position.x, spawnObj.transform.position.y, sortingOrder, addCollider, spriteId);
             tilePlacement.AddProp(spawnObj);
         }
     }
@@ -217,23 +217,23 @@ public class SyncEditing : NetworkBehaviour
 
     void HandleEditAITexture(string data, string objName, string spriteId)
     {
-        List<AIData> _data = JsonConvert.DeserializeObject<List<AIData>>(data);
-        AIDB.getInstance.GetSpriteData(spriteId, (a) =>
+        List<AIData> positions = JsonConvert.DeserializeObject<List<AIData>>(data);
+        AIDB.getInstance.GetSpriteData(spriteId, (spriteData) =>
         {
-            string dataStr = a.data;
+            string dataStr = spriteData.data;
             dataStr = dataStr.Substring(ConstantVars.B64_COUNT);
 
             byte[] imageBytes = Convert.FromBase64String(dataStr);
-            Texture2D tex = new Texture2D(a.width, a.height);
+            Texture2D tex = new Texture2D(spriteData.width, spriteData.height);
             tex.LoadImage(imageBytes);
 
-            for (int i = 0; i < _data.Count; i++)
+            for (int i = 0; i < positions.Count; i++)
             {
                 Sprite s = Sprite.Create(tex, new Rect(0.0f, 0.0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 
                 TilePlacement tp = (TilePlacement)WorldBuilder.getInstance.currentBiome;
-                tp.SetCustomSpriteId(objName, _data[i].X, _data[i].Y, spriteId);
-                tp.SetPropSprite(objName, _data[i].X, _data[i].Y, s);
+                tp.SetCustomSpriteId(objName, positions[i].X, positions[i].Y, spriteId);
+                tp.SetPropSprite(objName, positions[i].X, positions[i].Y, s);
             }
         });
     }

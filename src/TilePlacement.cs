@@ -655,8 +655,8 @@ public class TilePlacement : IBiome
         data.forest.Init(startX, startY);
         List<List<int>> baseNoiseMap = data.forest.noiseMap.getGrid();
         Perlin p = new Perlin(data.forest.Size, data.forest.data.secondLayerNoiseVariability, UnityEngine.Random.Range(0.1f, 100f), startX, startY);
-        List<List<int>> p2 = p.getGrid();
-        return (baseNoiseMap, p2);
+        List<List<int>> treeNoiseMap = p.getGrid();
+        return (baseNoiseMap, treeNoiseMap);
     }
     private void SpawnBaseLayer()
     {
@@ -669,11 +669,11 @@ public class TilePlacement : IBiome
             // spawn layers
 
             GameObject tObj = GameObject.Instantiate(data.prefab, layoutObj.transform);
-            Tilemap Tilemap1 = tObj.GetComponent<Tilemap>();
-            Tilemap1.GetComponent<TilemapRenderer>().sortingOrder = 0;
-            Tilemap1.transform.position = new Vector3(0, 0);
-            Tilemap1.name = "Layer " + 0.ToString();
-            baseMap = Tilemap1;
+            Tilemap tilemap = tObj.GetComponent<Tilemap>();
+            tilemap.GetComponent<TilemapRenderer>().sortingOrder = 0;
+            tilemap.transform.position = new Vector3(0, 0);
+            tilemap.name = "Layer " + 0.ToString();
+            baseMap = tilemap;
         }
     }
 
@@ -1436,7 +1436,7 @@ public class TilePlacement : IBiome
         this.props.Add(_id, new List<PropData>());
         mapStatus[_id] = true;
         generatedMaps.Add(_id);
-        (List<List<int>> baseNoiseMap, List<List<int>> p2) = CreatePerlin(startX, startY);
+        (List<List<int>> baseNoiseMap, List<List<int>> treeNoiseMap) = CreatePerlin(startX, startY);
 
         // The shared tilemap is created once, on the first section built; later sections write
         // into the same tilemap at their own offsets.
@@ -1457,7 +1457,7 @@ public class TilePlacement : IBiome
         props = AddPropsAroundLakes(props, startX, startY, _id);
 
         List<Vector3Int> trees;
-        (props, trees) = AddTrees(startX, startY, _id, props, p2);
+        (props, trees) = AddTrees(startX, startY, _id, props, treeNoiseMap);
         props = SpawnFlowerAndGrass(startX, startY, _id, props);
         props = SpawnBushes(props, trees, startX, startY, _id);
         props = SpawnPropsAroundTrees(props, trees, startX, startY, _id);
